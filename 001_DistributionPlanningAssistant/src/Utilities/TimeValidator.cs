@@ -1,0 +1,28 @@
+using System.Text.RegularExpressions;
+using System.Windows;
+
+namespace DistributionPlanningAssistant.Utilities
+{
+    internal static class TimeValidator
+    {
+        public static string ValidateTime(string text, bool showErrorMessage)
+        {
+            string goodtext = text;
+            if (!Regex.IsMatch(goodtext, "^([01]?[0-9]|2[0-3])[0-5][0-9]$"))
+            {
+                if (showErrorMessage)
+                {
+                    MessageBox.Show("Wrong time format, should be \"hhMM\" eg. \"2359\"");
+                }
+                goodtext = "0000";
+            }
+            if (goodtext.Length == 3)
+            {
+                goodtext = "0" + goodtext;
+            }
+
+            return goodtext;
+        }
+
+    }
+}
