@@ -6,6 +6,9 @@ using System.Text.RegularExpressions;
 using System.Xml.Linq;
 using Ionic.Zip;
 using SevenZip;
+using System.Linq;
+using SharpCompress.Archives;
+using SharpCompress.Archives.Rar;
 
 namespace ETL.SOURCE.UNPACK
 {
@@ -149,6 +152,7 @@ namespace ETL.SOURCE.UNPACK
     {
         string CompressedPath;
         string CompressedFileMask;
+        private static readonly ILog log = Logs.LogHelper.GetLogger();
 
         public UnpackRAR(XDocument XML)
         {
@@ -164,9 +168,37 @@ namespace ETL.SOURCE.UNPACK
             }
         }
 
+        //Rozpakuj pliki RAR z katalogu CompressedPath o masce oraz zapisz w katalogu SourcePath
         public void UnpackFile(string sSourcePath, string SourceFileMask)
         {
+            log.Debug("Rozpoczecie procesu rozpakowywania plików RAR.");
 
+            if (!Directory.Exists(CompressedPath))
+            {
+                Directory.CreateDirectory(CompressedPath);
+                log.Debug("Utworzono katalog " + CompressedPath + ".");
+            }
+
+            foreach (FileInfo foundFile in new DirectoryInfo(CompressedPath).GetFiles(CompressedFileMask))
+            {
+                log.Debug("Znaleziono plik " + foundFile + " o poprawnej masce.");
+                Wildcard fileCheck = new Wildcard(SourceFileMask, RegexOptions.IgnoreCase);
+
+                using (IArchive rar = RarArchive.OpenArchive(foundFile.FullName, null))
+                {
+                    foreach (IArchiveEntry entry in rar.Entries.Where(e => !e.IsDirectory && fileCheck.IsMatch(Path.GetFileName(e.Key))))
+                    {
+                        string fileName = Path.GetFileName(entry.Key);
+                        string newFileName = string.Format("{0}_{1}{2}", Path.GetFileNameWithoutExtension(fileName),
+                                    DateTime.Now.ToString("yyyy-MM-dd_HHmmssfff"), Path.GetExtension(fileName));
+                        entry.WriteToFile(sSourcePath.ToString() + newFileName, null);
+                        log.Debug("Plik " + fileName + " zawarty w pliku " + foundFile + ", o zgodnej z configiem masce, zostal wypakowany i zapisany do " + sSourcePath.ToString() + ".");
+                    }
+                }
+                foundFile.Delete();
+                log.Debug("Plik " + foundFile + " zostal usuniety.");
+            }
+            log.Debug("Zakonczenie procesu wypakowywania plikow RAR.");
         }
     }
 }

@@ -31,7 +31,7 @@ namespace ETL
             this.HeaderPattern = new string[source.getHeaderPattern().Length];
             for (int i = 0; i < HeaderPattern.Length; i++)
             {
-                HeaderPattern[i] = "\'" + source.getHeaderPattern()[i].Replace("\'", "") + "\'";
+                HeaderPattern[i] = "\"" + source.getHeaderPattern()[i].Replace("\'", "") + "\"";
             }
 
             this.UpdateChcekColumns = source.getUpdateCheckColumns();

@@ -59,7 +59,7 @@ namespace ETL
             {
                 EtlConfigXML = new XmlDocument();
                 String etlConfigFilePath = Path.GetDirectoryName(Assembly.GetExecutingAssembly().Location);
-                etlConfigFilePath = etlConfigFilePath + "\\" + ETLConfigFileName;
+                etlConfigFilePath = Path.Combine(etlConfigFilePath, ETLConfigFileName);
                 EtlConfigXML.Load(etlConfigFilePath);
                 XmlElement root = EtlConfigXML.DocumentElement;
                 ConfigSourcePath = root.SelectSingleNode("ConfigSourcePath").InnerText;

@@ -97,6 +97,7 @@ namespace ETL.SOURCE
                 if (InteropAllowed)
                 {
                     ConvertXLSBtoXLSX(sFilePath);
+                    sFilePath = System.IO.Path.ChangeExtension(sFilePath, ".xlsx");
                 }
 
                 if (SheetName == null)

@@ -8,6 +8,7 @@ using System.Text.RegularExpressions;
 using System.Xml.Linq;
 using log4net;
 using S22.Imap;
+using ETL.SOURCE.UNPACK;
 using System.Xml;
 
 namespace ETL.SOURCE.DOWNLOAD
@@ -218,7 +219,7 @@ namespace ETL.SOURCE.DOWNLOAD
                 //ustawienie ścieżki do zmiennych czasowych w pliku ETLConfig.xml
                 XmlDocument XMLConfig = new XmlDocument();
                 string ConfigPath = System.IO.Path.GetDirectoryName(System.Reflection.Assembly.GetExecutingAssembly().Location);
-                ConfigPath += "\\ETLConfig.xml";
+                ConfigPath = Path.Combine(ConfigPath, "ETLConfig.xml");
                 XMLConfig.Load(ConfigPath);
 
                 int NumberOfDays = 0;

@@ -1,0 +1,2 @@
+// Konfiguracja log4net czytana z pliku konfiguracyjnego uruchomionego programu (App.config)
+[assembly: log4net.Config.XmlConfigurator]
