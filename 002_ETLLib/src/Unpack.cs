@@ -186,9 +186,9 @@ namespace ETL.SOURCE.UNPACK
 
                 using (IArchive rar = RarArchive.OpenArchive(foundFile.FullName, null))
                 {
-                    foreach (IArchiveEntry entry in rar.Entries.Where(e => !e.IsDirectory && fileCheck.IsMatch(Path.GetFileName(e.Key))))
+                    foreach (IArchiveEntry entry in rar.Entries.Where(e => !e.IsDirectory && fileCheck.IsMatch(Path.GetFileName(e.Key.Replace('\\', '/')))))
                     {
-                        string fileName = Path.GetFileName(entry.Key);
+                        string fileName = Path.GetFileName(entry.Key.Replace('\\', '/'));
                         string newFileName = string.Format("{0}_{1}{2}", Path.GetFileNameWithoutExtension(fileName),
                                     DateTime.Now.ToString("yyyy-MM-dd_HHmmssfff"), Path.GetExtension(fileName));
                         entry.WriteToFile(sSourcePath.ToString() + newFileName, null);

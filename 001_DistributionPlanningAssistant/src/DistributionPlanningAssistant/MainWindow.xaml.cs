@@ -1,5 +1,4 @@
 using DistributionPlanningAssistant.UserControls;
-using DistributionPlanningAssistant.UserControls.Downloader;
 using System.Windows;
 using System.Windows.Controls;
 using log4net.Config;

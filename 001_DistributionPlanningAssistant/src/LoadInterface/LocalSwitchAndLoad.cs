@@ -1,5 +1,6 @@
 using ImportWindow;
 using ETL;
+using ETL.TransformLoad;
 using System.Data.Entity;
 using DistributionPlanningAssistant.DWH;
 using log4net;
@@ -14,11 +15,11 @@ namespace DistributionPlanningAssistant.Model.LoadInterface
             {
                 case nameof(DaneHIP):
 
-                    Load<DaneHIP> hip = new LoadDaneHIP(db, importData);
+                    LoadToDWH hip = new LoadDaneHIP(db, importData);
                     hip.importToDWH();
                     break;
                 case nameof(DaneSAP):
-                    Load<DaneSAP> Sap = new LoadDaneSAP(db, importData);
+                    LoadToDWH Sap = new LoadDaneSAP(db, importData);
                     Sap.importToDWH();
                     break;
             }

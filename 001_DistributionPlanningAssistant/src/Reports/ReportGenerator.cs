@@ -1,9 +1,6 @@
 using ClosedXML.Excel;
-using ETLibrary.DataBase.EF._6;
-using ETLibrary.Structure;
 using DistributionPlanningAssistant.Model.Model;
 using DistributionPlanningAssistant.Model.Session;
-using SRTools.Common;
 using System;
 using System.Collections.Generic;
 using System.Data;

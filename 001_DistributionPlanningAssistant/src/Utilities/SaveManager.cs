@@ -12,7 +12,7 @@ namespace DistributionPlanningAssistant.Utilities
         private const string ManualSavesFolder = "ManualSaves\\";
         private const string AutoSavesFolder = "AutoSaves\\";
 
-        public static void SaveSession(DataModel dataModel, bool isManual)
+        public static void SaveSession(DataModel dataModel, bool isManual = false)
         {
             DeleteOldAutoSaves();
 

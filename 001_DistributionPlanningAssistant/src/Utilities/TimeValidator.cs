@@ -5,8 +5,12 @@ namespace DistributionPlanningAssistant.Utilities
 {
     internal static class TimeValidator
     {
-        public static string ValidateTime(string text, bool showErrorMessage)
+        public static string ValidateTime(string text, bool showErrorMessage = false, bool allowNull = false)
         {
+            if (allowNull && string.IsNullOrEmpty(text))
+            {
+                return text;
+            }
             string goodtext = text;
             if (!Regex.IsMatch(goodtext, "^([01]?[0-9]|2[0-3])[0-5][0-9]$"))
             {

@@ -1,4 +1,3 @@
-using DistributionPlanningAssistant.Generators;
 using DistributionPlanningAssistant.Model.Model;
 using DistributionPlanningAssistant.Model.Session;
 using DistributionPlanningAssistant.UserControls;

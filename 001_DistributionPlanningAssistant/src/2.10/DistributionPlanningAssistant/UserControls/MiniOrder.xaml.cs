@@ -2,7 +2,6 @@ using DistributionPlanningAssistant.Model.Session;
 using System.Windows.Controls;
 using System.Windows.Input;
 using System.Windows;
-using DistributionPlanningAssistant.Model.Tools;
 
 namespace DistributionPlanningAssistant.UserControls
 {

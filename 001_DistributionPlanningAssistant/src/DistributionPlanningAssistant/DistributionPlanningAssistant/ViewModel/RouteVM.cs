@@ -1,7 +1,6 @@
 using DistributionPlanningAssistant.DWH;
 using DistributionPlanningAssistant.Model.Session;
 using DistributionPlanningAssistant.Utilities;
-using DistributionPlanningAssistant.View;
 using System;
 using System.Collections.Generic;
 using System.ComponentModel;

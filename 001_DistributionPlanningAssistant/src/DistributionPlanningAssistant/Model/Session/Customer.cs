@@ -53,6 +53,7 @@ namespace DistributionPlanningAssistant.Model.Session
         public string ID { get; private set; }
         public bool isTeldarel { get; }
         public string Name { get; private set; }
+        public bool isAlpro => Name != null && Name.IndexOf("ALPRO", StringComparison.OrdinalIgnoreCase) >= 0;
         public string City { get; private set; }
         public string PostalCode { get; private set; }
         public string Address { get; private set; }

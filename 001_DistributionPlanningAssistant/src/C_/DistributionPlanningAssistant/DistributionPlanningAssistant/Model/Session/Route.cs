@@ -1,13 +1,10 @@
 using DistributionPlanningAssistant.DWH;
 using DistributionPlanningAssistant.Model.Model;
-using DistributionPlanningAssistant.Model.View;
 using System;
 using System.Collections.Generic;
 using System.Linq;
 using System.ComponentModel;
 using System.Runtime.CompilerServices;
-using DistributionPlanningAssistant.Model.ViewModel;
-using DistributionPlanningAssistant.Control;
 
 namespace DistributionPlanningAssistant.Model.Session
 {

@@ -265,7 +265,7 @@ namespace DistributionPlanningAssistant.Model.Session
                 //stworzenie parenta
                 //wartościami domyślnymi - nawet jak nie powinny być
                 string warehouse = this.Customer.WarehouseID;
-                Customer newCus = new Customer(xDockID, warehouse, isTeldarel: false, PlanForDate: this.Route.PlanForDate);
+                Customer newCus = new Customer(xDockID, warehouse, isTeldarel: false, planForDate: this.Route.PlanForDate);
                 Stop parentStop = new Stop(this.Route, newCus);
                 parentStop.XdocCustomers.Add(this);
 
