@@ -1,11 +1,9 @@
 // Zastępstwo (stand-in) programu Excel: Excel jest programem-gospodarzem i nie działa poza Windows.
 // Zawiera tylko elementy wołane przez ETL-Lib (ConvertXLSBtoXLSX): otwarcie skoroszytu .xlsb
-// i zapis jako .xlsx - odczyt przez ExcelDataReader, zapis przez ClosedXML.
+// i zapis jako .xlsx - odczyt przez XlsbReader (ExcelDataReader 3.6.0, jedyna udostępniona wersja, nie czyta .xlsb),
+// zapis przez ClosedXML.
 using System;
-using System.IO;
-using System.Text;
 using ClosedXML.Excel;
-using ExcelDataReader;
 
 namespace Microsoft.Office.Interop.Excel
 {
@@ -18,7 +16,6 @@ namespace Microsoft.Office.Interop.Excel
     {
         public Application()
         {
-            Encoding.RegisterProvider(CodePagesEncodingProvider.Instance);
             Workbooks = new Workbooks();
         }
 
@@ -55,27 +52,17 @@ namespace Microsoft.Office.Interop.Excel
         // Przepisuje każdy arkusz (wartości komórek) do nowego skoroszytu .xlsx
         public void SaveAs(string Filename, XlFileFormat FileFormat)
         {
-            using (var stream = File.Open(path, FileMode.Open, FileAccess.Read))
-            using (var reader = ExcelReaderFactory.CreateReader(stream))
             using (var wb = new XLWorkbook())
             {
-                do
+                foreach (var sheet in XlsbReader.ReadSheets(path))
                 {
-                    var ws = wb.Worksheets.Add(reader.Name);
-                    int row = 1;
-                    while (reader.Read())
+                    var ws = wb.Worksheets.Add(sheet.Key);
+                    foreach (var cell in sheet.Value)
                     {
-                        for (int col = 0; col < reader.FieldCount; col++)
-                        {
-                            object value = reader.GetValue(col);
-                            if (value != null)
-                            {
-                                ws.Cell(row, col + 1).Value = value;
-                            }
-                        }
-                        row++;
+                        // tekst zostaje tekstem (apostrof), także gdy wygląda jak liczba, np. "0100200"
+                        ws.Cell(cell.Key.Item1 + 1, cell.Key.Item2 + 1).Value = cell.Value is string text ? "'" + text : cell.Value;
                     }
-                } while (reader.NextResult());
+                }
                 wb.SaveAs(Filename);
             }
         }

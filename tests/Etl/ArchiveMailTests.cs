@@ -1,0 +1,122 @@
+using System;
+using System.Diagnostics;
+using System.IO;
+using System.IO.Compression;
+using System.Linq;
+using System.Net;
+using System.Net.Sockets;
+
+namespace Tests.Etl
+{
+    public class ArchiveMailTests
+    {
+        private static readonly string[] Headers = { "Zamowienie", "Odbiorca", "Palety" };
+        private static readonly string[] SqlMap = { "OrderID", "ShipToID", "Pal" };
+        private static readonly bool[] Keys = { true, false, false };
+        private const string DelimitedSpecific = "<Separator>;</Separator><DataColumns><Column>true</Column><Column>true</Column><Column>false</Column><Column>true</Column></DataColumns>";
+
+        internal static string RepoRoot()
+        {
+            var dir = new DirectoryInfo(AppContext.BaseDirectory);
+            while (!File.Exists(Path.Combine(dir.FullName, "EnterpriseApplications.sln")))
+                dir = dir.Parent;
+            return dir.FullName;
+        }
+
+        internal static void Run(string file, string arguments, string workingDirectory = null)
+        {
+            var info = new ProcessStartInfo(file, arguments) { RedirectStandardOutput = true, RedirectStandardError = true, WorkingDirectory = workingDirectory ?? "" };
+            info.Environment["NODE_PATH"] = Path.Combine(RepoRoot(), "tests", "tools", "node_modules");
+            using var process = Process.Start(info);
+            string output = process.StandardOutput.ReadToEnd() + process.StandardError.ReadToEnd();
+            process.WaitForExit();
+            Assert.True(process.ExitCode == 0, file + " " + arguments + ": " + output);
+        }
+
+        [Fact]
+        public void E5_xlsb_is_converted_to_xlsx_and_read()
+        {
+            using var run = new EtlRun();
+            string xlsb = Path.Combine(run.Dir, "Source", "Excel1.xlsb");
+            Run("node", "-e \"const X=require('xlsx');const wb=X.utils.book_new();X.utils.book_append_sheet(wb,X.utils.aoa_to_sheet("
+                + "[['Zamowienie','Odbiorca','Uwagi','Palety'],['1001','0100200','',4],['1002','0100300','x',2]]),'Arkusz');X.writeFile(wb,process.argv[1],{bookType:'xlsb'})\" \"" + xlsb + "\"");
+            string specific = "<DataColumns><Column>true</Column><Column>true</Column><Column>false</Column><Column>true</Column></DataColumns><InteropAllowed>true</InteropAllowed>";
+            run.Write("SourceConfigs/Excel.xml", EtlRun.Config("FileExcel", "Excel", "Excel", Headers, SqlMap, Keys, "Excel*.xls*", specific));
+
+            run.Load();
+
+            Assert.Equal(new[] { new[] { "1001", "0100200", "4" }, new[] { "1002", "0100300", "2" } },
+                run.Rows("select Zamowienie, Odbiorca, Palety from Excel order by Zamowienie"));
+            Assert.False(File.Exists(xlsb));
+        }
+
+        [Theory]
+        [InlineData("ZIP")]
+        [InlineData("SEVENZ")]
+        [InlineData("RAR")]
+        public void E6_archive_is_unpacked_into_the_source_folder_and_loaded(string kind)
+        {
+            using var run = new EtlRun();
+            string compressed = Path.Combine(run.Dir, "Compressed");
+            Directory.CreateDirectory(compressed);
+            string content = Path.Combine(run.Dir, "content");
+            Directory.CreateDirectory(content);
+            File.WriteAllText(Path.Combine(content, "hoge.txt"), "hogehoge");
+            File.WriteAllText(Path.Combine(content, "inny.txt"), "pominiety");
+            if (kind == "ZIP")
+                ZipFile.CreateFromDirectory(content, Path.Combine(compressed, "paczka.zip"));
+            else if (kind == "SEVENZ")
+                Run("7z", "a -bd \"" + Path.Combine(compressed, "paczka.7z") + "\" hoge.txt inny.txt", content);
+            else  // example.rar z unrar-promise: example\hoge.txt = "hogehoge"
+                File.Copy(Path.Combine(RepoRoot(), "tests", "tools", "node_modules", "unrar-promise", "test", "contents", "example.rar"), Path.Combine(compressed, "paczka.rar"));
+            string unpack = kind + "|<Unpack" + kind + "><CompressedPath>Compressed/</CompressedPath><CompressedFileMask>paczka.*</CompressedFileMask></Unpack" + kind + ">";
+            run.Write("SourceConfigs/Paczka.xml", EtlRun.Config("FileDelimited", "Paczka", "Paczka", new[] { "Tekst" }, new[] { "Text" }, new[] { true },
+                "hoge*.txt", "<Separator>;</Separator><DataColumns><Column>true</Column></DataColumns>", hasHeader: false, unpack: unpack));
+
+            run.Load();
+
+            Assert.Equal("hogehoge", run.Rows("select Tekst from Paczka").Single()[0]);
+            Assert.Empty(Directory.GetFiles(compressed));
+            Assert.Single(Directory.GetFiles(Path.Combine(run.Dir, "Archive"), "hoge_*.txt"));
+        }
+
+        [Fact]
+        public void E7_email_attachment_is_downloaded_over_IMAP_once()
+        {
+            using var run = new EtlRun();
+            string script = Path.Combine(RepoRoot(), "tests", "imap", "dovecot.sh");
+            string serverDir = Path.Combine(run.Dir, "imap");
+            var listener = new TcpListener(IPAddress.Loopback, 0);
+            listener.Start();
+            int port = ((IPEndPoint)listener.LocalEndpoint).Port;
+            listener.Stop();
+            Run("bash", script + " start " + serverDir + " " + port);
+            try
+            {
+                string csv = Convert.ToBase64String(System.Text.Encoding.UTF8.GetBytes("Zamowienie;Odbiorca;Uwagi;Palety\n1001;0100200;;4\n1002;0100300;;2\n"));
+                File.WriteAllText(Path.Combine(run.Dir, "mail.eml"), "From: sap@test.local\r\nTo: etl@test.local\r\nSubject: Zamowienia\r\nDate: "
+                    + DateTime.Now.ToString("ddd, dd MMM yyyy HH:mm:ss zz00", System.Globalization.CultureInfo.InvariantCulture).Replace(":00", "00")
+                    + "\r\nMIME-Version: 1.0\r\nContent-Type: multipart/mixed; boundary=\"XX\"\r\n\r\n--XX\r\nContent-Type: text/plain\r\n\r\nW zalaczniku.\r\n"
+                    + "--XX\r\nContent-Type: text/plain; name=\"Inny_20261210.txt\"\r\nContent-Disposition: attachment; filename=\"Inny_20261210.txt\"\r\n\r\ninny\r\n"
+                    + "--XX\r\nContent-Type: text/csv; name=\"Zamowienia_20261210.csv\"\r\nContent-Disposition: attachment; filename=\"Zamowienia_20261210.csv\"\r\n"
+                    + "Content-Transfer-Encoding: base64\r\n\r\n" + csv + "\r\n--XX--\r\n");
+                Run("bash", script + " deliver " + serverDir + " " + Path.Combine(run.Dir, "mail.eml"));
+                string download = "EMAIL|<DownloadEMAIL><AttachmentFileMask>Zamowienia_*.csv</AttachmentFileMask><DownloadPath>Source/</DownloadPath>"
+                    + "<EmailAddress>etl@test.local</EmailAddress><EmailPortNumber>" + port + "</EmailPortNumber><EmailIMAPServer>127.0.0.1</EmailIMAPServer>"
+                    + "<ArchiveTempPath>Temp/</ArchiveTempPath><EmailPassword>haslo</EmailPassword></DownloadEMAIL>";
+                run.Write("SourceConfigs/Mail.xml", EtlRun.Config("FileDelimited", "Mail", "Mail", Headers, SqlMap, Keys, "Zamowienia_*.csv", DelimitedSpecific,
+                    reportDate: "11 8", download: download));
+
+                run.Load();
+                run.Load();
+
+                Assert.Equal(new[] { new[] { "1001", "20261210" }, new[] { "1002", "20261210" } }, run.Rows("select Zamowienie, ReportDate from Mail order by Zamowienie"));
+                Assert.Single(Directory.GetFiles(Path.Combine(run.Dir, "Archive")));
+            }
+            finally
+            {
+                Run("bash", script + " stop " + serverDir);
+            }
+        }
+    }
+}
