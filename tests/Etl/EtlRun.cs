@@ -98,3 +98,17 @@ namespace Tests.Etl
         }
     }
 }
+
+namespace Tests.Etl
+{
+    public static class EtlRunRows
+    {
+        // Pierwsza kolumna pierwszego wiersza zapytania na pliku SQLite
+        public static string Single(string file, string sql)
+        {
+            using var connection = new System.Data.SQLite.SQLiteConnection("Data Source=" + file + ";Pooling=false");
+            connection.Open();
+            return new System.Data.SQLite.SQLiteCommand(sql, connection).ExecuteScalar()?.ToString();
+        }
+    }
+}

@@ -1,0 +1,103 @@
+-- Tabele bazy MDdb (SQLite): sqlite3 MDdb.sqlite < MDdb.sql
+CREATE TABLE "CennikFresh" (
+    "ID" integer PRIMARY KEY AUTOINCREMENT,
+    "PalFrom" integer,
+    "PalTo" integer,
+    "DistFrom" integer,
+    "DistTo" integer,
+    "Price" decimal,
+    "PSA_TIMESTAMP" datetime
+);
+CREATE TABLE "CennikKM" (
+    "ID" integer PRIMARY KEY AUTOINCREMENT,
+    "TSPID" integer,
+    "TSPName" nvarchar,
+    "Channel" nvarchar,
+    "VehicleSize" nvarchar,
+    "StartSAP" nvarchar,
+    "StartZip" nvarchar,
+    "EndZip" nvarchar,
+    "End" nvarchar,
+    "LastEditDate" datetime,
+    "LastValidFrom" datetime,
+    "LastValidTo" datetime,
+    "LastValue" decimal,
+    "ValidFrom" datetime,
+    "ValidTo" datetime,
+    "Value" decimal,
+    "ChangedBy" nvarchar,
+    "PSA_TIMESTAMP" datetime
+);
+CREATE TABLE "DistanceMatrix" (
+    "ID" integer PRIMARY KEY AUTOINCREMENT,
+    "DepartureSapID" nvarchar,
+    "DepartureID" nvarchar,
+    "DepartureAddress" nvarchar,
+    "DepartureZipCode" nvarchar,
+    "DepartureCity" nvarchar,
+    "DestinationSapID" nvarchar,
+    "DestinationID" nvarchar,
+    "DestinationAddress" nvarchar,
+    "DestinationZipCode" nvarchar,
+    "DestinationCity" nvarchar,
+    "Distance" decimal,
+    "ChangedBy" nvarchar,
+    "LastChangeDate" datetime,
+    "PSA_TIMESTAMP" datetime
+);
+CREATE TABLE "GeneralMD" (
+    "ID" integer PRIMARY KEY AUTOINCREMENT,
+    "WarehouseName" nvarchar,
+    "WarehouseID" nvarchar,
+    "Region" nvarchar,
+    "TSPName" nvarchar,
+    "StaticRoute" nvarchar,
+    "ShipToID" nvarchar,
+    "ZipCode" nvarchar,
+    "City" nvarchar,
+    "Name" nvarchar,
+    "Street" nvarchar,
+    "LocalXdockName" nvarchar,
+    "LocalXdockID" nvarchar,
+    "GlobalXdock" nvarchar,
+    "GlobalXdockID" nvarchar,
+    "TWFrom" nvarchar,
+    "TWTo" nvarchar,
+    "DelMonday" nvarchar,
+    "DelTuesday" nvarchar,
+    "DelWednesday" nvarchar,
+    "DelThursday" nvarchar,
+    "DelFriday" nvarchar,
+    "DelSaturday" nvarchar,
+    "DelSunday" nvarchar,
+    "AvgDelSizeMonday" integer,
+    "AvgDelSizeTuesday" integer,
+    "AvgDelSizeWednesday" integer,
+    "AvgDelSizeThursday" integer,
+    "AvgDelSizeFriday" integer,
+    "AvgDelSizeSaturday" integer,
+    "AvgDelSizeSunday" integer,
+    "DelDays" nvarchar,
+    "PalAvgWeight" decimal,
+    "PSA_TIMESTAMP" datetime,
+    "TSPID" integer,
+    "IsXdock" bit
+);
+CREATE TABLE "MD_PLOD" (
+    "PLOD" nvarchar,
+    "Paczka" nvarchar,
+    "Region" nvarchar,
+    "DC" nvarchar,
+    "PSA_TIMESTAMP" datetime,
+    "ID" integer PRIMARY KEY AUTOINCREMENT
+);
+CREATE TABLE "Groupage" (
+    "ID" integer PRIMARY KEY AUTOINCREMENT,
+    "PL0DID" nvarchar,
+    "GroupageID" nvarchar,
+    "ShipToID" nvarchar,
+    "TechShipToID" nvarchar,
+    "ShipToName" nvarchar,
+    "ShipToAddress" nvarchar,
+    "PSA_TIMESTAMP" datetime
+);
