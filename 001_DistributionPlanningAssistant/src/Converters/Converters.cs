@@ -115,3 +115,69 @@ namespace DistributionPlanningAssistant.Converters
             => value is bool priority && priority ? Brushes.OrangeRed : Brushes.Transparent;
     }
 }
+
+namespace DistributionPlanningAssistant.Converters
+{
+    // Obszar trasy wpisany -> jasnożółte tło
+    public class AreaRouteConverter : OneWayConverter
+    {
+        public override object Convert(object value, Type targetType, object parameter, CultureInfo culture)
+            => string.IsNullOrEmpty(value?.ToString()) ? Brushes.Transparent : Brushes.LightYellow;
+    }
+
+    // Trasa specjalna (wpisany tekst) -> pomarańczowe tło
+    public class SpecialColorConverter : OneWayConverter
+    {
+        public override object Convert(object value, Type targetType, object parameter, CultureInfo culture)
+            => string.IsNullOrEmpty(value?.ToString()) ? Brushes.White : Brushes.Orange;
+    }
+
+    // Koszt TSP nieustalony (brak lub 0) -> true
+    public class RouteToTspConverter : OneWayConverter
+    {
+        public override object Convert(object value, Type targetType, object parameter, CultureInfo culture)
+            => value == null || System.Convert.ToDecimal(value, culture) == 0;
+    }
+
+    // Koszt trasy niezweryfikowany (brak lub 0) -> true
+    public class RouteToRouteCostSumConverter : OneWayConverter
+    {
+        public override object Convert(object value, Type targetType, object parameter, CultureInfo culture)
+            => value == null || System.Convert.ToDecimal(value, culture) == 0;
+    }
+
+    // Liczba przystanków -> wysokość listy przystanków
+    public class StopsElementCountConverter : OneWayConverter
+    {
+        public override object Convert(object value, Type targetType, object parameter, CultureInfo culture)
+            => (value is int count ? count : 0) * 70.0 + 10;
+    }
+
+    // Licznik zmian większy od zera -> pomarańczowy znacznik
+    public class UpdateSourceEventConverter : OneWayConverter
+    {
+        public override object Convert(object value, Type targetType, object parameter, CultureInfo culture)
+            => value is int counter && counter > 0 ? Brushes.Orange : Brushes.Transparent;
+    }
+
+    // Trasa peryferyjna X-dock -> pole "K" w kolumnie obok
+    public class XdockToGridColumnConverter : OneWayConverter
+    {
+        public override object Convert(object value, Type targetType, object parameter, CultureInfo culture)
+            => value is bool peripheral && peripheral ? 4 : 3;
+    }
+
+    // Status dostawy -> jego nazwa
+    public class DeliveryStatusConverter : OneWayConverter
+    {
+        public override object Convert(object value, Type targetType, object parameter, CultureInfo culture)
+            => (value as DeliveryStatus)?.Status ?? string.Empty;
+    }
+
+    // Długość tekstu -> szerokość pola
+    public class StringtoWdithConverter : OneWayConverter
+    {
+        public override object Convert(object value, Type targetType, object parameter, CultureInfo culture)
+            => (value is int length ? length : 0) * 7.0 + 10;
+    }
+}

@@ -15,6 +15,7 @@ namespace DistributionPlanningAssistant.Utilities
                 StartInfo =
                 {
                     FileName = "ScriptSAP.vbs",
+                    UseShellExecute = true,
                     WorkingDirectory = AppDomain.CurrentDomain.BaseDirectory + "Utilities\\Scripts\\",
                     Arguments = "//B //Nologo vbscript.vbs",
                     WindowStyle = ProcessWindowStyle.Hidden
