@@ -9,8 +9,8 @@ namespace DistributionPlanningAssistant.Utilities
     public static class SaveManager
     {
         private const int NumberOfSavesToKeep = 20;
-        private const string ManualSavesFolder = "ManualSaves\\";
-        private const string AutoSavesFolder = "AutoSaves\\";
+        private const string ManualSavesFolder = "ManualSaves";
+        private const string AutoSavesFolder = "AutoSaves";
 
         public static void SaveSession(DataModel dataModel, bool isManual = false)
         {
