@@ -10,10 +10,10 @@ namespace Tests.Etl
 {
     public class ArchiveMailTests
     {
-        private static readonly string[] Headers = { "Zamowienie", "Odbiorca", "Palety" };
-        private static readonly string[] SqlMap = { "OrderID", "ShipToID", "Pal" };
-        private static readonly bool[] Keys = { true, false, false };
-        private const string DelimitedSpecific = "<Separator>;</Separator><DataColumns><Column>true</Column><Column>true</Column><Column>false</Column><Column>true</Column></DataColumns>";
+        private static readonly string[] Headers = SourceTests.Headers;
+        private static readonly string[] SqlMap = SourceTests.SqlMap;
+        private static readonly bool[] Keys = SourceTests.Keys;
+        private const string DelimitedSpecific = SourceTests.DelimitedSpecific;
 
         internal static string RepoRoot()
         {

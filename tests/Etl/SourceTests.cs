@@ -7,10 +7,10 @@ namespace Tests.Etl
 {
     public class SourceTests
     {
-        private static readonly string[] Headers = { "Zamowienie", "Odbiorca", "Palety" };
-        private static readonly string[] SqlMap = { "OrderID", "ShipToID", "Pal" };
-        private static readonly bool[] Keys = { true, false, false };
-        private const string DelimitedSpecific = "<Separator>;</Separator><DataColumns><Column>true</Column><Column>true</Column><Column>false</Column><Column>true</Column></DataColumns>";
+        internal static readonly string[] Headers = { "Zamowienie", "Odbiorca", "Palety" };
+        internal static readonly string[] SqlMap = { "OrderID", "ShipToID", "Pal" };
+        internal static readonly bool[] Keys = { true, false, false };
+        internal const string DelimitedSpecific = "<Separator>;</Separator><DataColumns><Column>true</Column><Column>true</Column><Column>false</Column><Column>true</Column></DataColumns>";
 
         private static string Delimited(string name, string table, string mask, bool[] keys = null)
             => EtlRun.Config("FileDelimited", name, table, Headers, SqlMap, keys ?? Keys, mask, DelimitedSpecific,

@@ -90,22 +90,16 @@ namespace DistributionPlanningAssistant.Converters
             => BrushHelper.ToBrush(value, 0.3);
     }
 
-    public class StatusToColorConverter : OneWayConverter
+    public class StatusToColorConverter : ColorConverter
     {
-        public override object Convert(object value, Type targetType, object parameter, CultureInfo culture)
-            => BrushHelper.ToBrush(value, 1);
     }
 
-    public class StatusToColorConverter2 : OneWayConverter
+    public class StatusToColorConverter2 : ColorConverter2
     {
-        public override object Convert(object value, Type targetType, object parameter, CultureInfo culture)
-            => BrushHelper.ToBrush(value, 0.6);
     }
 
-    public class StatusToColorConverter3 : OneWayConverter
+    public class StatusToColorConverter3 : ColorConverter3
     {
-        public override object Convert(object value, Type targetType, object parameter, CultureInfo culture)
-            => BrushHelper.ToBrush(value, 0.3);
     }
 
     // Priorytet (true) -> czerwony, brak -> przezroczysty
@@ -140,10 +134,8 @@ namespace DistributionPlanningAssistant.Converters
     }
 
     // Koszt trasy niezweryfikowany (brak lub 0) -> true
-    public class RouteToRouteCostSumConverter : OneWayConverter
+    public class RouteToRouteCostSumConverter : RouteToTspConverter
     {
-        public override object Convert(object value, Type targetType, object parameter, CultureInfo culture)
-            => value == null || System.Convert.ToDecimal(value, culture) == 0;
     }
 
     // Liczba przystanków -> wysokość listy przystanków
