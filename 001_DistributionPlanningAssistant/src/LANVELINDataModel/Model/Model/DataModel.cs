@@ -178,7 +178,7 @@ namespace DistributionPlanningAssistant.Model.Model
                 {
                     hipCustomers.Add(new Customer(hipCustomer.ShipToID, false, PlanForDay, ""));
                 }
-                List<Customer> newCustomersHIP = CustomersNewWave.Except(hipCustomers, comparer).ToList();
+                List<Customer> newCustomersHIP = CustomersNewWave.Where(c => !hipCustomers.Any(h => h.ID == c.ID)).ToList();
 
                 if (newCustomersHIP.Count > 0)
                 {

@@ -1,0 +1,96 @@
+using System;
+using System.Linq;
+using DistributionPlanningAssistant.DWH;
+using DistributionPlanningAssistant.Model.Model;
+using DistributionPlanningAssistant.Model.Session;
+
+namespace Tests.Dpa
+{
+    // D1: sesja na dzień i dostawy z LocalDB (DataModel.LoadDeliveries), reguły palet dostawy
+    public class ModelTests
+    {
+        public static readonly DateTime Thursday = new DateTime(2026, 12, 10);
+
+        public static DaneSAP Sap(decimal delivery, string shipTo, decimal netWeight, string route = "PL0D01")
+            => new DaneSAP { Delivery = delivery, Route = route, ShipTo = shipTo, ShippingPoint = "694", NetWeight = netWeight, DeliveryDate = Thursday };
+
+        public static DaneHIP Hip(decimal order, string shipTo, long palMD, long pal, long status, long mergingID = 0)
+            => new DaneHIP { OrderID = order, StaticRoute = "PL0D01", ShipToID = shipTo, MergingID = mergingID, Preformatting = false, PalMD = palMD, Pal = pal, Weight = 900, Status = status, Car = 0, OrderType = "ZOR", OrderTime = Thursday.AddDays(-1), RequestDelDate = Thursday, CustomerOrderID = "Z-" + order };
+
+        // Nowa sesja + dane lokalne (jak po kafelkach DaneSAP/DaneHIP) -> klienci drzewa planowania
+        public static DataModel Session(params object[] rows)
+        {
+            var model = new DataModel(Thursday);
+            Load(rows);
+            model.LoadDeliveries();
+            return model;
+        }
+
+        internal static void Load(params object[] rows)
+        {
+            using var db = new LocalDB();
+            db.DaneSAPs.AddRange(rows.OfType<DaneSAP>());
+            db.DaneHIPs.AddRange(rows.OfType<DaneHIP>());
+            db.SaveChanges();
+        }
+
+        [Fact]
+        public void D1_new_session_builds_customers_from_SAP_HIP_groupage_and_schedule_then_updates_on_next_load()
+        {
+            using var dpa = new DpaDatabase();
+            DpaDatabase.FillMasterData();
+            using (var db = new LocalDB())
+            {
+                db.DaneSAPs.Add(Sap(1, "SKLEP0001", 1));
+                db.SaveChanges();
+            }
+
+            var model = Session(Sap(80000001, "SKLEP0001", 1200), Hip(80000001, "SKLEP0001", 3, 2, 2),
+                Sap(80000002, "GRUPA0001", 800), Sap(80000003, "BRAK00001", 100), Hip(30000004, "SKLEP0001", 1, 1, 1));
+
+            Assert.Equal(new[] { "BRAK00001", "SKLEP0001", "SKLEP0002", "SKLEP0003" }, model.Customers.Select(c => c.ID).OrderBy(i => i));
+            var first = model.Customers.Single(c => c.ID == "SKLEP0001");
+            Assert.Equal(80000001, first.Deliveries.Single().DeliveryID);
+            Assert.Equal(3, first.PAL);
+            Assert.Equal(900m, first.Weight);
+            Assert.Equal(("Sklep SKLEP0001", "Warszawa", "694", "CHILI0001", "CHILI0006", "P1"), (first.Name, first.City, first.WarehouseID, first.LocalXDockID, first.GlobalXDockID, first.PlodInfo.Paczka));
+            var groupage = model.Customers.Single(c => c.ID == "SKLEP0002");
+            Assert.Equal("GRUPA0001", groupage.TechID);
+            Assert.Equal(3, groupage.PAL);
+            var scheduled = model.Customers.Single(c => c.ID == "SKLEP0003").Deliveries.Single();
+            Assert.Equal((0L, 5, 2500m), (scheduled.DeliveryID, scheduled.PAL, scheduled.Weight));
+            using (var db = new LocalDB())
+            {
+                Assert.Empty(db.DaneSAPs);
+                Assert.Equal(new[] { "BRAK00001" }, db.Errors.Where(e => e.Description == "W tabeli GeneralMd brakuje tego klienta").Select(e => e.Customer));
+            }
+
+            Load(Sap(80000001, "SKLEP0001", 1200), Hip(80000001, "SKLEP0001", 3, 2, 3), Sap(80000002, "GRUPA0001", 800), Sap(80000005, "SKLEP0003", 1000));
+            model.LoadDeliveries();
+
+            Assert.True(first.Deliveries.Single().Changer.HasNumberOfPalletsChanged);
+            Assert.Equal((2, 3), (first.PAL, first.Deliveries.Single().Changer.OldNumberOfPallets));
+            Assert.True(model.Deliveries.Single(d => d.DeliveryID == 80000003).Cancelled);
+            Assert.Equal(80000005, scheduled.DeliveryID);
+            Assert.True(scheduled.Changer.WasSAPAdded);
+            Assert.Equal(4, model.Customers.Count);
+        }
+
+        [Fact]
+        public void Delivery_pallets_come_from_HIP_merged_or_picked_then_SAP_weight_then_schedule_average()
+        {
+            using var dpa = new DpaDatabase();
+            DpaDatabase.FillMasterData();
+            var customer = new Customer("SKLEP0001", false, Thursday);
+
+            var merged = new Delivery(customer, Hip(80000009, "SKLEP0001", 5, 2, 3, mergingID: 80000001), Thursday);
+            Assert.True(merged.IsMerged);
+            Assert.Equal(5, merged.PAL);
+            Assert.Equal(2, new Delivery(customer, Hip(80000009, "SKLEP0001", 5, 2, 3), Thursday).PAL);
+            Assert.Equal(5, new Delivery(customer, Hip(80000009, "SKLEP0001", 5, 2, 1), Thursday).PAL);
+            Assert.Equal(3, new Delivery(customer, Sap(80000009, "SKLEP0001", 1000), Thursday).PAL);
+            Assert.Equal((4, 1600m), (new Delivery(customer, Thursday).PAL, new Delivery(customer, Thursday).Weight));
+            Assert.Equal(0, new Delivery(customer, Thursday.AddDays(1)).PAL);
+        }
+    }
+}
