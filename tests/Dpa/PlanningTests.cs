@@ -93,5 +93,17 @@ namespace Tests.Dpa
                 Assert.All(used, key => Assert.True(keys.Contains(key), Path.GetFileName(file) + ": " + key));
             }
         }
+
+        [Fact]
+        public void D5_stop_cards_bind_only_to_members_of_their_Stop()
+        {
+            string controls = Path.Combine(Etl.ArchiveMailTests.RepoRoot(), "001_DistributionPlanningAssistant", "src");
+            foreach (var file in new[] { "2.10/DistributionPlanningAssistant/UserControls/MiniOrder.xaml", "DistributionPlanningAssistant/UserControls/StopXDock.xaml" })
+            {
+                var paths = Regex.Matches(File.ReadAllText(Path.Combine(controls, file)), @"\{Binding (?:Path=)?([\w.]+)(?![\w.=])").Select(m => m.Groups[1].Value).ToList();
+                Assert.NotEmpty(paths);
+                Assert.All(paths, path => Assert.NotNull(path.Split('.').Aggregate(typeof(Stop), (type, name) => type?.GetProperty(name)?.PropertyType)));
+            }
+        }
     }
 }
