@@ -56,7 +56,7 @@ namespace Tests.Dpa
         // Czwartek: SKLEP0001..0003 w harmonogramie, SKLEP0004 tylko w poniedziałek.
         public static void FillMasterData()
         {
-            using var db = new DistributionPlanningAssistant.DWH.LocalDB();
+            using var db = new LocalDB();
             db.GeneralMDs.Add(new GeneralMD { ShipToID = "CHILI0001", Name = "Fresh Gliwice", City = "GLIWICE", ZipCode = "44-100", WarehouseID = "694", StaticRoute = "PL0D01", IsXdock = true, TSPID = 20162413, TSPName = "Fresh" });
             db.GeneralMDs.Add(new GeneralMD { ShipToID = "CHILI0006", Name = "Fresh Grodzisk", City = "GRODZISK MAZOWIECKI", ZipCode = "05-825", WarehouseID = "994", StaticRoute = "PL0D01", IsXdock = true, TSPID = 20162413, TSPName = "Fresh" });
             foreach (var (id, zip, day, size, weight) in new[] { ("SKLEP0001", "00-001", "Thursday", 4L, 400m), ("SKLEP0002", "30-001", "Thursday", 3L, 0m), ("SKLEP0003", "00-001", "Thursday", 5L, 500m), ("SKLEP0004", "00-001", "Monday", 2L, 500m) })

@@ -11,8 +11,8 @@ namespace Tests.Dpa
     {
         public static readonly DateTime Thursday = new DateTime(2026, 12, 10);
 
-        public static DaneSAP Sap(decimal delivery, string shipTo, decimal netWeight, string route = "PL0D01")
-            => new DaneSAP { Delivery = delivery, Route = route, ShipTo = shipTo, ShippingPoint = "694", NetWeight = netWeight, DeliveryDate = Thursday };
+        public static DaneSAP Sap(decimal delivery, string shipTo, decimal netWeight)
+            => new DaneSAP { Delivery = delivery, Route = "PL0D01", ShipTo = shipTo, ShippingPoint = "694", NetWeight = netWeight, DeliveryDate = Thursday };
 
         public static DaneHIP Hip(decimal order, string shipTo, long palMD, long pal, long status, long mergingID = 0)
             => new DaneHIP { OrderID = order, StaticRoute = "PL0D01", ShipToID = shipTo, MergingID = mergingID, Preformatting = false, PalMD = palMD, Pal = pal, Weight = 900, Status = status, Car = 0, OrderType = "ZOR", OrderTime = Thursday.AddDays(-1), RequestDelDate = Thursday, CustomerOrderID = "Z-" + order };
@@ -39,11 +39,7 @@ namespace Tests.Dpa
         {
             using var dpa = new DpaDatabase();
             DpaDatabase.FillMasterData();
-            using (var db = new LocalDB())
-            {
-                db.DaneSAPs.Add(Sap(1, "SKLEP0001", 1));
-                db.SaveChanges();
-            }
+            Load(Sap(1, "SKLEP0001", 1));
 
             var model = Session(Sap(80000001, "SKLEP0001", 1200), Hip(80000001, "SKLEP0001", 3, 2, 2),
                 Sap(80000002, "GRUPA0001", 800), Sap(80000003, "BRAK00001", 100), Hip(30000004, "SKLEP0001", 1, 1, 1));

@@ -155,7 +155,6 @@ namespace DistributionPlanningAssistant.Model.Model
                 List<string> newCustomersSaphipDestinations = CustomersNewWave.Select(c=>c.ID+c.PL0D).ToList();
                 List<string> existingCustomerSaphipDestinations = _Customers.Select(c => c.ID + c.PL0D).ToList();
                 
-                var comparer = new CustomerEqualityComparer();
 
                 List<string> customersMissingInGeneralMD = hipDestinations.Except(newCustomersSaphipDestinations).Except(existingCustomerSaphipDestinations).ToList();
                 int tt = 0;
