@@ -302,7 +302,8 @@ namespace ETL.SOURCE
                         log.Debug("Dane zostaly dodane do data table.");
                         if (GetType().Name != "SourceConfigFileMultiSheetExcel")
                         {
-                            moveToArchive(ArchivePath, file);
+                            // plik .xlsb zamieniony przez ConvertXLSBtoXLSX archiwizujemy jako wczytany .xlsx
+                            moveToArchive(ArchivePath, File.Exists(file) ? file : Path.ChangeExtension(file, ".xlsx"));
                         }
                         tableCount++;
 
@@ -547,6 +548,11 @@ namespace ETL.SOURCE
         {
             try
             {
+                // rozpakowane pliki trafiają do folderu źródła, więc musi istnieć przed rozpakowaniem
+                if (!Directory.Exists(spath))
+                {
+                    Directory.CreateDirectory(spath);
+                }
                 UnpackInterface.UnpackFile(spath, smask);
             }
             catch { throw; }

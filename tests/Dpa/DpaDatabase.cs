@@ -37,8 +37,8 @@ namespace Tests.Dpa
             Directory.SetCurrentDirectory(AppDir);
         }
 
-        // Arkusz danych podstawowych: pierwszy wiersz nagłówki, potem wiersze (tekst)
-        public void WriteSheet(string table, string[] headers, params string[][] rows)
+        // Arkusz danych podstawowych: pierwszy wiersz nagłówki, potem wiersze (tekst jako tekst, inne wartości z typem Excela)
+        public void WriteSheet(string table, string[] headers, params object[][] rows)
         {
             using var wb = new XLWorkbook();
             var ws = wb.Worksheets.Add(table);
@@ -46,7 +46,7 @@ namespace Tests.Dpa
             {
                 ws.Cell(1, c + 1).Value = headers[c];
                 for (int r = 0; r < rows.Length; r++)
-                    ws.Cell(r + 2, c + 1).Value = "'" + rows[r][c];
+                    ws.Cell(r + 2, c + 1).Value = rows[r][c] is string text ? "'" + text : rows[r][c];
             }
             wb.SaveAs(Path.Combine(AppDir, "Source", "MD", table + "_1.xlsx"));
         }

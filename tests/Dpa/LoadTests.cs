@@ -1,7 +1,9 @@
 using System;
+using System.Globalization;
 using System.IO;
 using System.Linq;
 using System.Threading;
+using System.Xml.Linq;
 using DistributionPlanningAssistant.DWH;
 using DistributionPlanningAssistant.Model.LoadInterface;
 using ETL;
@@ -28,14 +30,29 @@ namespace Tests.Dpa
         public void D3_master_data_files_load_into_MDdb_with_cleaning_and_replace_old_rows()
         {
             using var dpa = new DpaDatabase();
-            dpa.WriteSheet("CennikKM", CennikKMHeaders, new[] { "20162413", "Fresh", "FRESH", "33", "0694", "41-500", "00-001", "Warszawa", "", "", "", "", "2026-01-01", "", "2.5", "jan" });
-            dpa.WriteSheet("DistanceMatrix", DistanceHeaders, new[] { "0694", "694", "", "", "Chorzow", "0100200", "", "", "00-001", "Warszawa", "290,5", "jan", "01.12.2026" });
+            var culture = CultureInfo.CurrentCulture;
+            CultureInfo.CurrentCulture = new CultureInfo("pl-PL");
+            // komórki zapisane przez Excela z typem: liczba, data, godzina, prawda/fałsz
+            dpa.WriteSheet("CennikKM", CennikKMHeaders, new object[] { "20162413", "Fresh", "FRESH", "33", "0694", "41-500", "00-001", "Warszawa", "", "", "", "", new DateTime(2026, 1, 1), "", 2.5, "jan" });
+            dpa.WriteSheet("DistanceMatrix", DistanceHeaders, new object[] { "0694", "694", "", "", "Chorzow", "0100200", "", "", "00-001", "Warszawa", 290.5, "jan", new DateTime(2026, 12, 1) });
+            var generalHeaders = XDocument.Load(Path.Combine("SourceConfigs", "MD", "GeneralMD.xml")).Descendants("HeaderPattern").Elements().Select(e => e.Value).ToArray();
+            var general = generalHeaders.Select(h => (object)"").ToArray();
+            general[5] = "0100200";
+            general[14] = new DateTime(1899, 12, 30, 7, 15, 0);
+            general[26] = 3.0;
+            general[31] = 80.5;
+            general[33] = true;
+            dpa.WriteSheet("GeneralMD", generalHeaders, general);
 
             LoadMD("CennikKM");
             LoadMD("DistanceMatrix");
+            LoadMD("GeneralMD");
+            CultureInfo.CurrentCulture = culture;
 
             using (var db = new MDdb())
             {
+                var customer = db.GeneralMDs.Single();
+                Assert.Equal(("0100200", "30.12.1899 07:15:00", 3L, 80.5m, true), (customer.ShipToID, customer.TWFrom, customer.AvgDelSizeThursday, customer.PalAvgWeight, customer.IsXdock));
                 var price = db.CennikKMs.Single();
                 Assert.Equal("694", price.StartSAP);
                 Assert.Equal(2.5m, price.Value);

@@ -80,6 +80,18 @@ namespace Tests.Dpa
         }
 
         [Fact]
+        public void D1_start_page_of_App_is_a_page_built_into_the_program()
+        {
+            string app = Path.Combine(Etl.ArchiveMailTests.RepoRoot(), "001_DistributionPlanningAssistant", "src", "DistributionPlanningAssistant", "App.xaml");
+            string startup = (string)XDocument.Load(app).Root.Attribute("StartupUri");
+            // WPF rozwiązuje względny StartupUri od korzenia aplikacji, a strony trzyma jako .baml małymi literami
+            string baml = Path.ChangeExtension(startup.TrimStart('/'), ".baml").ToLowerInvariant();
+            using var stream = typeof(DataModel).Assembly.GetManifestResourceStream("DistributionPlanningAssistant.g.resources");
+            var pages = new System.Resources.ResourceReader(stream).Cast<System.Collections.DictionaryEntry>().Select(e => (string)e.Key);
+            Assert.Contains(baml, pages);
+        }
+
+        [Fact]
         public void D8_every_StaticResource_key_of_a_screen_is_defined_where_the_screen_finds_it()
         {
             string src = Path.Combine(Etl.ArchiveMailTests.RepoRoot(), "001_DistributionPlanningAssistant", "src");

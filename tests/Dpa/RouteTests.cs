@@ -136,6 +136,9 @@ namespace Tests.Dpa
             Assert.Equal(300m, Shop(vm, "SKLEP0003").Distance.DistanceDC);
             Assert.Equal(2.5m * 300, rvm.Route.KMPrice);
             Assert.Equal(750m, rvm.Route.RoutePrice);
+            SaveManager.SaveSession(vm.GetModel(), true);
+            var loaded = new ObjectSerializer<DataModel>().GetSerializedObject(Path.Combine("ManualSaves", "10-12-2026.dpa"));
+            Assert.Equal(750m, new RouteVM(loaded.Routes.Single(), Planner(loaded)).Route.KMPrice);
 
             var local = rvm.Route.Stops.First();
             local.IsGoingThroughtXDockLocal = true;

@@ -47,7 +47,8 @@ namespace Tests.Etl
 
             Assert.Equal(new[] { new[] { "1001", "0100200", "4" }, new[] { "1002", "0100300", "2" } },
                 run.Rows("select Zamowienie, Odbiorca, Palety from Excel order by Zamowienie"));
-            Assert.False(File.Exists(xlsb));
+            Assert.Empty(Directory.GetFiles(Path.Combine(run.Dir, "Source")));
+            Assert.True(File.Exists(Path.Combine(run.Dir, "Archive", "Excel1.xlsx")));
         }
 
         [Theory]
@@ -57,6 +58,7 @@ namespace Tests.Etl
         public void E6_archive_is_unpacked_into_the_source_folder_and_loaded(string kind)
         {
             using var run = new EtlRun();
+            Directory.Delete(Path.Combine(run.Dir, "Source"));  // pierwsze uruchomienie: folderu źródła jeszcze nie ma
             string compressed = Path.Combine(run.Dir, "Compressed");
             Directory.CreateDirectory(compressed);
             string content = Path.Combine(run.Dir, "content");

@@ -100,17 +100,7 @@ namespace Tests.Etl
         public void E4_multi_sheet_family_splits_sheets_loads_each_and_merges()
         {
             using var run = new EtlRun();
-            run.Write("Queries/create.sql", "create table Razem (Zamowienie nvarchar, Odbiorca nvarchar, Palety nvarchar, PSA_TIMESTAMP datetime, DataState int)");
-            run.Write("Queries/append.sql", "insert into Razem select Zamowienie, Odbiorca, Palety, PSA_TIMESTAMP, DataState from Arkusz1 union all select Zamowienie, Odbiorca, Palety, PSA_TIMESTAMP, DataState from Arkusz2");
-            run.Write("Queries/drop.sql", "drop table Arkusz1; drop table Arkusz2; drop table stageArkusz1; drop table stageArkusz2");
-            run.Write("Queries/tech.sql", "update or ignore TechTable set PSATable = 'Razem' where PSATable in ('Arkusz1', 'Arkusz2')");
-            string merge = "<MergeType>Merge</MergeType><Merge><CreateTableQueryPath>Queries/create.sql</CreateTableQueryPath><AppendTableQueryPath>Queries/append.sql</AppendTableQueryPath>"
-                + "<DropSmallTablesQueryPath>Queries/drop.sql</DropSmallTablesQueryPath><UpdateTechTableQueryPath>Queries/tech.sql</UpdateTechTableQueryPath><MergedTableName>Razem</MergedTableName></Merge>";
-            foreach (var n in new[] { "1", "2" })
-            {
-                string specific = ExcelColumns + "<SheetName>Region" + n + "</SheetName><InteropAllowed>false</InteropAllowed>" + merge;
-                run.Write("SourceConfigs/Arkusz" + n + ".xml", EtlRun.Config("FileMultiSheetExcel", "Arkusz" + n, "Arkusz" + n, Headers, SqlMap, Keys, "Regiony*.xlsx", specific));
-            }
+            WriteFamily(run, "Arkusz", "Razem", "Regiony*.xlsx");
             WriteWorkbook(Path.Combine(run.Dir, "Source", "Regiony.xlsx"), "Region1", "Region2");
 
             var importData = run.Load();
@@ -120,6 +110,45 @@ namespace Tests.Etl
             Assert.Equal(new[] { "Regiony.xlsx" }, Directory.GetFiles(Path.Combine(run.Dir, "Archive")).Select(Path.GetFileName));
             Assert.Empty(Directory.GetFiles(Path.Combine(run.Dir, "Source")));
             Assert.Equal(4, importData.getDataFromPSAinManyDataTables(SqlMap, null, 0).Single(t => t.TableName == "Razem").Rows.Count);
+        }
+
+        [Fact]
+        public void E4_sheet_failing_its_checks_stops_the_merge_but_not_the_run()
+        {
+            using var run = new EtlRun();
+            WriteFamily(run, "Blad", "BledyRazem", "Bledy*.xlsx");
+            string workbook = Path.Combine(run.Dir, "Source", "Bledy.xlsx");
+            WriteWorkbook(workbook, "Region1", "Region2");
+            using (var wb = new XLWorkbook(workbook))
+            {
+                wb.Worksheet("Region2").Cell(3, 1).Value = "Region2-1";  // zdublowany klucz
+                wb.Save();
+            }
+            run.Write("SourceConfigs/Zamowienia.xml", Delimited("Zamowienia", "Zamowienia", "Zamowienia_*.csv"));
+            run.Write("Source/Zamowienia_20261210.csv", "Zamowienie;Odbiorca;Uwagi;Palety\n1001;0100200;;4\n");
+
+            run.Load();
+
+            Assert.Equal(2, run.Rows("select * from Blad1").Count);
+            Assert.Empty(run.Rows("select * from Blad2"));
+            Assert.Empty(run.Rows("select * from BledyRazem"));
+            Assert.Single(run.Rows("select * from Zamowienia"));
+        }
+
+        // Rodzina arkuszy Region1/Region2 jednego skoroszytu: konfiguracje <member>1/<member>2 łączone do tabeli merged
+        private static void WriteFamily(EtlRun run, string member, string merged, string mask)
+        {
+            run.Write("Queries/create.sql", "create table " + merged + " (Zamowienie nvarchar, Odbiorca nvarchar, Palety nvarchar, PSA_TIMESTAMP datetime, DataState int)");
+            run.Write("Queries/append.sql", "insert into " + merged + " select Zamowienie, Odbiorca, Palety, PSA_TIMESTAMP, DataState from " + member + "1 union all select Zamowienie, Odbiorca, Palety, PSA_TIMESTAMP, DataState from " + member + "2");
+            run.Write("Queries/drop.sql", "drop table " + member + "1; drop table " + member + "2; drop table stage" + member + "1; drop table stage" + member + "2");
+            run.Write("Queries/tech.sql", "update or ignore TechTable set PSATable = '" + merged + "' where PSATable in ('" + member + "1', '" + member + "2')");
+            string merge = "<MergeType>Merge</MergeType><Merge><CreateTableQueryPath>Queries/create.sql</CreateTableQueryPath><AppendTableQueryPath>Queries/append.sql</AppendTableQueryPath>"
+                + "<DropSmallTablesQueryPath>Queries/drop.sql</DropSmallTablesQueryPath><UpdateTechTableQueryPath>Queries/tech.sql</UpdateTechTableQueryPath><MergedTableName>" + merged + "</MergedTableName></Merge>";
+            foreach (var n in new[] { "1", "2" })
+            {
+                string specific = ExcelColumns + "<SheetName>Region" + n + "</SheetName><InteropAllowed>false</InteropAllowed>" + merge;
+                run.Write("SourceConfigs/" + member + n + ".xml", EtlRun.Config("FileMultiSheetExcel", member + n, member + n, Headers, SqlMap, Keys, mask, specific));
+            }
         }
 
         [Fact]

@@ -483,6 +483,11 @@ namespace ETL
                                 else
                                 {
                                     log.Warn("\t Walidacja jakośći danych dla pliku " + dt.TableName + " ze źródła "+source.getName()+" nie powiodła się. Dane NIE zostały wgrane do PSA");
+                                    //Arkusz rodziny bez tabeli PSA - rodzina nie zostanie połączona
+                                    if (source is SOURCE.SourceConfigFileMultiSheetExcel multiExcel)
+                                    {
+                                        multiExcel.Family.familySuccess = false;
+                                    }
                                 }
                             }
                         }

@@ -1,3 +1,4 @@
+using System;
 using System.Data;
 using ClosedXML.Excel;
 
@@ -23,7 +24,7 @@ namespace SRTools
             }
         }
 
-        // Kolumna dla każdej używanej kolumny, wiersz dla każdego wiersza danych, tekst komórki
+        // Kolumna dla każdej używanej kolumny, wiersz dla każdego wiersza danych, wartość komórki jako tekst w bieżącej kulturze
         private static void fillDataTable(DataTable dt, IXLWorksheet ws, bool hasHeader)
         {
             IXLRange range = ws.RangeUsed();
@@ -42,7 +43,7 @@ namespace SRTools
                 DataRow row = dt.NewRow();
                 for (int c = 1; c <= columnCount; c++)
                 {
-                    row[c - 1] = range.Cell(r, c).GetFormattedString();
+                    row[c - 1] = Convert.ToString(range.Cell(r, c).Value);
                 }
                 dt.Rows.Add(row);
             }

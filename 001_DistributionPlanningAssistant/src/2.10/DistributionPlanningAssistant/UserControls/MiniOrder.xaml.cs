@@ -42,6 +42,7 @@ namespace DistributionPlanningAssistant.UserControls
                         && !card.DeliveryDateFromFresh.IsMouseOver 
                         && !card.ViewboxDatepicker.IsMouseOver 
                         && !card.cbXdockLocal.IsMouseOver
+                        && !card.chbXdockLocal.IsMouseOver
                         && !PALonCopy.IsMouseOver
                         && !Stop.Route.isBuildRoute)
                     {

@@ -129,6 +129,8 @@ namespace DistributionPlanningAssistant.ViewModel
                     DefaultTSP = TspToDefault;
                 }
             }
+            // trasa wczytana z zapisu: ceny TSP liczone przed ustawieniem TSP na trasie
+            CostTSPCalculator();
             Route.SetTSP(DefaultTSP);
 
             using (var db = new LocalDB())
