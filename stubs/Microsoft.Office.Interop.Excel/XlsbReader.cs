@@ -1,11 +1,12 @@
 // Część zastępstwa programu Excel: minimalny odczyt skoroszytu .xlsb (ZIP z rekordami BIFF12) -
-// nazwy arkuszy, teksty współdzielone i wartości komórek (liczby, teksty, wartości logiczne, wyniki formuł).
+// nazwy arkuszy, teksty współdzielone i wartości komórek (liczby, daty, teksty, wartości logiczne, wyniki formuł).
 using System;
 using System.Collections.Generic;
 using System.IO;
 using System.IO.Compression;
 using System.Linq;
 using System.Text;
+using System.Text.RegularExpressions;
 using System.Xml.Linq;
 
 namespace Microsoft.Office.Interop.Excel
@@ -14,7 +15,7 @@ namespace Microsoft.Office.Interop.Excel
     {
         private const int BrtRowHdr = 0, BrtCellRk = 2, BrtCellBool = 4, BrtCellReal = 5, BrtCellSt = 6, BrtCellIsst = 7,
             BrtFmlaString = 8, BrtFmlaNum = 9, BrtFmlaBool = 10, BrtSSTItem = 19, BrtBundleSh = 156,
-            BrtShortBlank = 12, BrtShortIsst = 18;
+            BrtShortBlank = 12, BrtShortIsst = 18, BrtFmt = 44, BrtXF = 47, BrtBeginCellXFs = 617, BrtEndCellXFs = 618;
 
         // Arkusze w kolejności skoroszytu: nazwa -> (wiersz, kolumna) -> wartość
         public static List<KeyValuePair<string, Dictionary<Tuple<int, int>, object>>> ReadSheets(string path)
@@ -35,18 +36,19 @@ namespace Microsoft.Office.Interop.Excel
                         strings.Add(WideString(record.Value, ref pos));
                     }
                 }
+                var dateStyles = DateStyles(zip.GetEntry("xl/styles.bin"));
                 foreach (var record in Records(zip.GetEntry("xl/workbook.bin")).Where(r => r.Key == BrtBundleSh))
                 {
                     int pos = 8;
                     string relId = WideString(record.Value, ref pos);
                     string name = WideString(record.Value, ref pos);
-                    result.Add(new KeyValuePair<string, Dictionary<Tuple<int, int>, object>>(name, ReadCells(zip.GetEntry("xl/" + targets[relId]), strings)));
+                    result.Add(new KeyValuePair<string, Dictionary<Tuple<int, int>, object>>(name, ReadCells(zip.GetEntry("xl/" + targets[relId]), strings, dateStyles)));
                 }
             }
             return result;
         }
 
-        private static Dictionary<Tuple<int, int>, object> ReadCells(ZipArchiveEntry sheet, List<string> strings)
+        private static Dictionary<Tuple<int, int>, object> ReadCells(ZipArchiveEntry sheet, List<string> strings, HashSet<int> dateStyles)
         {
             var cells = new Dictionary<Tuple<int, int>, object>();
             int row = 0, col = -1;
@@ -80,9 +82,41 @@ namespace Microsoft.Office.Interop.Excel
                     case BrtCellSt: case BrtFmlaString: int pos = 8; value = WideString(d, ref pos); break;
                     default: continue;
                 }
+                // liczba w stylu z formatem daty jest datą Excela
+                if (value is double number && dateStyles.Contains(BitConverter.ToInt32(d, 4) & 0xFFFFFF))
+                    value = DateTime.FromOADate(number);
                 cells[Tuple.Create(row, col)] = value;
             }
             return cells;
+        }
+
+        // Numery stylów komórek (rekordy XF z listy cellXfs), których format liczby jest datą lub godziną:
+        // wbudowane 14-22 i 45-47 albo własne z d, m, y, h lub s poza tekstem w cudzysłowie i [...]
+        private static HashSet<int> DateStyles(ZipArchiveEntry styles)
+        {
+            var dates = new HashSet<int>();
+            var formats = new Dictionary<int, string>();
+            bool cellXfs = false;
+            int xf = 0;
+            foreach (var record in styles == null ? Enumerable.Empty<KeyValuePair<int, byte[]>>() : Records(styles))
+            {
+                if (record.Key == BrtFmt)
+                {
+                    int pos = 2;
+                    formats[BitConverter.ToUInt16(record.Value, 0)] = WideString(record.Value, ref pos);
+                }
+                else if (record.Key == BrtBeginCellXFs || record.Key == BrtEndCellXFs)
+                    cellXfs = record.Key == BrtBeginCellXFs;
+                else if (record.Key == BrtXF && cellXfs)
+                {
+                    int fmt = BitConverter.ToUInt16(record.Value, 2);
+                    if ((fmt >= 14 && fmt <= 22) || (fmt >= 45 && fmt <= 47)
+                        || (formats.TryGetValue(fmt, out string code) && Regex.IsMatch(Regex.Replace(code, "\"[^\"]*\"|\\[[^\\]]*\\]", ""), "[dmyhs]", RegexOptions.IgnoreCase)))
+                        dates.Add(xf);
+                    xf++;
+                }
+            }
+            return dates;
         }
 
         private static double Rk(uint rk)

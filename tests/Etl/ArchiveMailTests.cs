@@ -39,14 +39,16 @@ namespace Tests.Etl
             using var run = new EtlRun();
             string xlsb = Path.Combine(run.Dir, "Source", "Excel1.xlsb");
             Run("node", "-e \"const X=require('xlsx');const wb=X.utils.book_new();X.utils.book_append_sheet(wb,X.utils.aoa_to_sheet("
-                + "[['Zamowienie','Odbiorca','Uwagi','Palety'],['1001','0100200','',4],['1002','0100300','x',2]]),'Arkusz');X.writeFile(wb,process.argv[1],{bookType:'xlsb'})\" \"" + xlsb + "\"");
-            string specific = "<DataColumns><Column>true</Column><Column>true</Column><Column>false</Column><Column>true</Column></DataColumns><InteropAllowed>true</InteropAllowed>";
-            run.Write("SourceConfigs/Excel.xml", EtlRun.Config("FileExcel", "Excel", "Excel", Headers, SqlMap, Keys, "Excel*.xls*", specific));
+                + "[['Zamowienie','Odbiorca','Uwagi','Palety'],['1001','0100200',new Date(2026,11,10),4.5],['1002','0100300',true,2]],{cellDates:true}),'Arkusz');X.writeFile(wb,process.argv[1],{bookType:'xlsb'})\" \"" + xlsb + "\"");
+            string specific = "<DataColumns><Column>true</Column><Column>true</Column><Column>true</Column><Column>true</Column></DataColumns><InteropAllowed>true</InteropAllowed>";
+            run.Write("SourceConfigs/Excel.xml", EtlRun.Config("FileExcel", "Excel", "Excel", new[] { "Zamowienie", "Odbiorca", "Uwagi", "Palety" },
+                new[] { "OrderID", "ShipToID", "Note", "Pal" }, new[] { true, false, false, false }, "Excel*.xls*", specific));
 
             run.Load();
 
-            Assert.Equal(new[] { new[] { "1001", "0100200", "4" }, new[] { "1002", "0100300", "2" } },
-                run.Rows("select Zamowienie, Odbiorca, Palety from Excel order by Zamowienie"));
+            // komórki z typem: tekst zostaje tekstem, data, prawda/fałsz i liczba jak je wypisuje .NET
+            Assert.Equal(new[] { new[] { "1001", "0100200", new DateTime(2026, 12, 10).ToString(), 4.5.ToString() }, new[] { "1002", "0100300", "True", "2" } },
+                run.Rows("select Zamowienie, Odbiorca, Uwagi, Palety from Excel order by Zamowienie"));
             Assert.Empty(Directory.GetFiles(Path.Combine(run.Dir, "Source")));
             Assert.True(File.Exists(Path.Combine(run.Dir, "Archive", "Excel1.xlsx")));
         }
