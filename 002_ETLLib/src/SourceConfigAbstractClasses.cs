@@ -289,6 +289,8 @@ namespace ETL.SOURCE
 
                 bool flag_date = false;
                 bool flag_params = false;
+                // pliki archiwizujemy dopiero po wczytaniu wszystkich, aby błąd nie zostawił ich w archiwum bez danych
+                List<string> filesToArchive = new List<string>();
 
                 foreach (string file in fileList)
                 {
@@ -303,7 +305,7 @@ namespace ETL.SOURCE
                         if (GetType().Name != "SourceConfigFileMultiSheetExcel")
                         {
                             // plik .xlsb zamieniony przez ConvertXLSBtoXLSX archiwizujemy jako wczytany .xlsx
-                            moveToArchive(ArchivePath, File.Exists(file) ? file : Path.ChangeExtension(file, ".xlsx"));
+                            filesToArchive.Add(File.Exists(file) ? file : Path.ChangeExtension(file, ".xlsx"));
                         }
                         tableCount++;
 
@@ -342,6 +344,10 @@ namespace ETL.SOURCE
                         // jeżeli wszystko poszło zgodnie z planem zapisz DataTable do zbiorczego DataSet'u
                         dSet.Tables.Add(dTable);
                     }
+                }
+                foreach (string file in filesToArchive)
+                {
+                    moveToArchive(ArchivePath, file);
                 }
                 if (dSet.Tables.Count == 0)
                     return null;
@@ -397,6 +403,8 @@ namespace ETL.SOURCE
 
                 bool flag_date = false;
                 bool flag_params = false;
+                // pliki archiwizujemy dopiero po wczytaniu wszystkich, aby błąd nie zostawił ich w archiwum bez danych
+                List<string> filesToArchive = new List<string>();
 
                 foreach (string file in fileList)
                 {
@@ -409,7 +417,7 @@ namespace ETL.SOURCE
                     if (FillDataTable(dt, file))
                     {
                         log.Debug("Dane zostaly dodane do data table.");
-                        moveToArchive(ArchivePath, file);
+                        filesToArchive.Add(file);
                         tableCount++;
 
                         #region Wpisanie headerów powstałych na podstawie daty i parametrów do obiektu DataTable
@@ -451,6 +459,10 @@ namespace ETL.SOURCE
                         else
                             dTable.Merge(dt);
                     }
+                }
+                foreach (string file in filesToArchive)
+                {
+                    moveToArchive(ArchivePath, file);
                 }
                 if (dTable.Rows.Count == 0)
                     return null;

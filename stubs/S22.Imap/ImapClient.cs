@@ -51,10 +51,10 @@ namespace S22.Imap
             return new SearchCondition { Query = SearchQuery.SentSince(date) };
         }
 
-        // Wiadomości o UID od podanego (wołający podaje najmniejszy znaleziony UID) wzwyż
+        // Wiadomości o UID większym od podanego
         public static SearchCondition GreaterThan(uint uid)
         {
-            return new SearchCondition { FromUid = uid };
+            return new SearchCondition { FromUid = uid + 1 };
         }
     }
 

@@ -72,6 +72,7 @@ namespace Tests.Dpa
             db.MD_PLOD.Add(new MD_PLOD { PLOD = "PL0D01", Paczka = "P1", Region = "Mazowsze", DC = "694" });
             db.CennikFreshes.Add(new CennikFresh { PalFrom = 1, PalTo = 10, DistFrom = 0, DistTo = 100, Price = 50m });
             db.CennikFreshes.Add(new CennikFresh { PalFrom = 1, PalTo = 10, DistFrom = 100, DistTo = 500, Price = 80m });
+            db.CennikFreshes.Add(new CennikFresh { PalFrom = 11, PalTo = 33, DistFrom = 0, DistTo = 100 });
             db.CennikKMs.Add(new CennikKM { TSPID = 20162413, TSPName = "Fresh", StartSAP = "694", EndZip = "PL_00-001", ValidFrom = new DateTime(2026, 1, 1), Value = 2.5m });
             db.CennikKMs.Add(new CennikKM { TSPID = 111, TSPName = "Trans", StartSAP = "694", EndZip = "PL_00-001", ValidFrom = new DateTime(2026, 1, 1), ValidTo = new DateTime(2026, 12, 31), Value = 3m });
             db.CennikKMs.Add(new CennikKM { TSPID = 111, TSPName = "Trans", StartSAP = "694", EndZip = "PL_00-001", ValidFrom = new DateTime(2025, 1, 1), ValidTo = new DateTime(2025, 12, 31), Value = 9m });

@@ -1,4 +1,6 @@
 using System;
+using System.Data.Entity.Infrastructure;
+using System.Data.SQLite;
 using System.Globalization;
 using System.IO;
 using System.Linq;
@@ -87,8 +89,23 @@ namespace Tests.Dpa
 
             LoadMD("CennikKM");
 
-            using var db = new MDdb();
-            Assert.Equal("10-100", db.CennikKMs.Single().EndZip);
+            using (var db = new MDdb())
+                Assert.Equal("10-100", db.CennikKMs.Single().EndZip);
+
+            // zapis do DWH odrzucony przez ograniczenie bazy: stare dane zostają, wiersze PSA czekają na ponowny import
+            File.Delete(Path.Combine(dpa.AppDir, "Source", "MD", "CennikKM_2.xlsx"));
+            using (var connection = new SQLiteConnection("Data Source=" + Path.Combine(AppContext.BaseDirectory, "MDdb.sqlite") + ";Pooling=false"))
+            {
+                connection.Open();
+                new SQLiteCommand("CREATE TRIGGER CennikKMValue BEFORE INSERT ON CennikKM WHEN NEW.Value < 0 BEGIN SELECT RAISE(ABORT, 'Value < 0'); END", connection).ExecuteNonQuery();
+            }
+            dpa.WriteSheet("CennikKM", CennikKMHeaders, new[] { "2", "B", "", "", "694", "", "10-200", "", "", "", "", "", "2026-01-01", "", "-1", "" });
+
+            Assert.Throws<DbUpdateException>(() => LoadMD("CennikKM"));
+
+            using (var db = new MDdb())
+                Assert.Equal("10-100", db.CennikKMs.Single().EndZip);
+            Assert.Equal("0", Etl.EtlRunRows.Single(Path.Combine(dpa.AppDir, "PSA", "PSAMD.sqlite"), "select DataState from CennikKM where EndZip = '10-200'"));
         }
 
         // Kafelek danych lokalnych DaneSAP/DaneHIP: plik -> PSA -> LocalSwitchAndLoad -> LocalDB, PSA usunięta
@@ -138,6 +155,7 @@ namespace Tests.Dpa
                 local.GeneralMDs.Add(new GeneralMD { ShipToID = "stary" });
                 local.SaveChanges();
                 var tile = new TileInfo { TableName = nameof(GeneralMD) };
+                Assert.True(tile.NotIsEditable);
                 new SyncFromMDOperations(tile, null, local).ProcessData();
                 SpinWait.SpinUntil(() => tile.Text == "Dane aktualne", 10000);
             }

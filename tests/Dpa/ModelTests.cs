@@ -70,6 +70,12 @@ namespace Tests.Dpa
             Assert.Equal(80000005, scheduled.DeliveryID);
             Assert.True(scheduled.Changer.WasSAPAdded);
             Assert.Equal(4, model.Customers.Count);
+
+            // klient Teldarel na trasie bez znanego magazynu: xDocki z General MD
+            var teldarel = new Customer("SKLEP0001", true, Thursday, "PL0A05");
+            Assert.Equal(("CHILI0001", "CHILI0006"), (teldarel.LocalXDockID, teldarel.GlobalXDockID));
+            // liść drzewa klientów nie jest równy węzłowi grupy
+            Assert.False(new CustomerTree(first.ID, first).Equals(new CustomerTree("PL0D01")));
         }
 
         [Fact]

@@ -27,14 +27,14 @@ namespace Tests.Dpa
             return vm;
         }
 
-        private static (DpaDatabase, VMMain) Plan()
+        private static (DpaDatabase, VMMain) Plan(params object[] more)
         {
             var dpa = new DpaDatabase();
             DpaDatabase.FillMasterData();
             Directory.CreateDirectory("AutoSaves");
             Directory.CreateDirectory("ManualSaves");
             var model = new DataModel(Thursday);
-            Load(Sap(80000001, "SKLEP0001", 1200), Sap(80000002, "GRUPA0001", 800));
+            Load(new object[] { Sap(80000001, "SKLEP0001", 1200), Sap(80000002, "GRUPA0001", 800) }.Concat(more).ToArray());
             return (dpa, Planner(model));
         }
 
@@ -101,8 +101,11 @@ namespace Tests.Dpa
             Assert.Equal((3, 2), (original.PAL, copy.PAL));
             Assert.Equal(5, copy.Customer.SumPALWhenCopy);
             Assert.True(copy.PALValidation);
+            var refreshed = new List<string>();
+            first.Route.PropertyChanged += (sender, e) => refreshed.Add(e.PropertyName);
             copy.PAL = 3;
             Assert.False(original.PALValidation);
+            Assert.Contains("PalletsSum", refreshed);
             copy.PAL = 2;
             original.SelectedXDock = Stop.XdockRecordsMasterData.Single(x => x.ShipToID == "CHILI0006");
 
@@ -123,7 +126,7 @@ namespace Tests.Dpa
         [Fact]
         public void D5_TSP_prices_KM_price_and_local_and_central_Xdock_prices_make_the_route_price()
         {
-            var (dpa, vm) = Plan();
+            var (dpa, vm) = Plan(Sap(80000004, "SKLEP0004", 5500));
             using var _ = dpa;
             vm.AddRoute(new List<Customer> { Shop(vm, "SKLEP0001"), Shop(vm, "SKLEP0003") });
             var rvm = vm.Routes.Single();
@@ -155,6 +158,33 @@ namespace Tests.Dpa
             Assert.Equal(new[] { "SKLEP0003", "SKLEP0001" }, rvm.Route.Stops.Select(s => s.Customer.ID));
             rvm.Route.IsXDockCentral = true;
             Assert.Equal(80m * 3 + 80m * 5, rvm.Route.RoutePrice);
+            // wiersz cennika bez ceny: cena 1 za paletę jak przy cenie zerowej
+            Assert.Equal(11m, Shop(vm, "SKLEP0004").Prices.PriceXDockLocal);
+        }
+
+        [Fact]
+        public void D5_customers_without_local_Xdock_share_one_unknown_Xdock_stop_and_load_back()
+        {
+            var (dpa, vm) = Plan(Sap(80000007, "BRAK00001", 100), Sap(80000008, "BRAK00002", 100));
+            using var _ = dpa;
+            vm.AddRoute(new List<Customer> { Shop(vm, "BRAK00001"), Shop(vm, "BRAK00002") });
+            var route = vm.Routes.Single().Route;
+            var (first, second) = (route.Stops[0], route.Stops[1]);
+
+            first.IsGoingThroughtXDockLocal = true;
+            second.IsGoingThroughtXDockLocal = true;
+
+            var unknown = route.Stops.Single();
+            Assert.Equal("Nieznany", unknown.Customer.ID);
+            Assert.Equal(new[] { first, second }, unknown.XdocCustomers);
+            Assert.Null(first.SelectedXDock.ShipToID);  // lista cbXdockLocal nie zna xDocka klienta
+
+            SaveManager.SaveSession(vm.GetModel(), true);
+            var loaded = new ObjectSerializer<DataModel>().GetSerializedObject(Path.Combine("ManualSaves", "10-12-2026.dpa"));
+            Assert.Null(loaded.Routes.Single().Stops.Single().XdocCustomers[0].Customer.LocalXDockID);
+
+            first.IsGoingThroughtXDockLocal = false;
+            Assert.Equal(new[] { "Nieznany", "BRAK00001" }, route.Stops.Select(s => s.Customer.ID));
         }
     }
 }

@@ -97,6 +97,17 @@ namespace Tests.Etl
             Run("bash", script + " start " + serverDir + " " + port);
             try
             {
+                string download = "EMAIL|<DownloadEMAIL><AttachmentFileMask>Zamowienia_*.csv</AttachmentFileMask><DownloadPath>Source/</DownloadPath>"
+                    + "<EmailAddress>etl@test.local</EmailAddress><EmailPortNumber>" + port + "</EmailPortNumber><EmailIMAPServer>127.0.0.1</EmailIMAPServer>"
+                    + "<ArchiveTempPath>Temp/</ArchiveTempPath><EmailPassword>haslo</EmailPassword></DownloadEMAIL>";
+                run.Write("SourceConfigs/Mail.xml", EtlRun.Config("FileDelimited", "Mail", "Mail", Headers, SqlMap, Keys, "Zamowienia_*.csv", DelimitedSpecific,
+                    reportDate: "11 8", download: download));
+
+                // pusta skrzynka: pobieranie nic nie znajduje, a plik już leżący w źródle się wczytuje
+                run.Write("Source/Zamowienia_20261209.csv", "Zamowienie;Odbiorca;Uwagi;Palety\n1000;0100200;;1\n");
+                run.Load();
+                Assert.Equal("1000", run.Rows("select Zamowienie from Mail").Single()[0]);
+
                 string csv = Convert.ToBase64String(System.Text.Encoding.UTF8.GetBytes("Zamowienie;Odbiorca;Uwagi;Palety\n1001;0100200;;4\n1002;0100300;;2\n"));
                 File.WriteAllText(Path.Combine(run.Dir, "mail.eml"), "From: sap@test.local\r\nTo: etl@test.local\r\nSubject: Zamowienia\r\nDate: "
                     + DateTime.Now.ToString("ddd, dd MMM yyyy HH:mm:ss zz00", System.Globalization.CultureInfo.InvariantCulture).Replace(":00", "00")
@@ -105,17 +116,14 @@ namespace Tests.Etl
                     + "--XX\r\nContent-Type: text/csv; name=\"Zamowienia_20261210.csv\"\r\nContent-Disposition: attachment; filename=\"Zamowienia_20261210.csv\"\r\n"
                     + "Content-Transfer-Encoding: base64\r\n\r\n" + csv + "\r\n--XX--\r\n");
                 Run("bash", script + " deliver " + serverDir + " " + Path.Combine(run.Dir, "mail.eml"));
-                string download = "EMAIL|<DownloadEMAIL><AttachmentFileMask>Zamowienia_*.csv</AttachmentFileMask><DownloadPath>Source/</DownloadPath>"
-                    + "<EmailAddress>etl@test.local</EmailAddress><EmailPortNumber>" + port + "</EmailPortNumber><EmailIMAPServer>127.0.0.1</EmailIMAPServer>"
-                    + "<ArchiveTempPath>Temp/</ArchiveTempPath><EmailPassword>haslo</EmailPassword></DownloadEMAIL>";
-                run.Write("SourceConfigs/Mail.xml", EtlRun.Config("FileDelimited", "Mail", "Mail", Headers, SqlMap, Keys, "Zamowienia_*.csv", DelimitedSpecific,
-                    reportDate: "11 8", download: download));
-
+                // późniejsza wiadomość bez załącznika: pobieranie bierze też najstarszą znalezioną
+                File.WriteAllText(Path.Combine(run.Dir, "mail2.eml"), "From: sap@test.local\r\nTo: etl@test.local\r\nSubject: Bez zalacznika\r\n\r\nBrak.\r\n");
+                Run("bash", script + " deliver " + serverDir + " " + Path.Combine(run.Dir, "mail2.eml"));
                 run.Load();
                 run.Load();
 
-                Assert.Equal(new[] { new[] { "1001", "20261210" }, new[] { "1002", "20261210" } }, run.Rows("select Zamowienie, ReportDate from Mail order by Zamowienie"));
-                Assert.Single(Directory.GetFiles(Path.Combine(run.Dir, "Archive")));
+                Assert.Equal(new[] { new[] { "1000", "20261209" }, new[] { "1001", "20261210" }, new[] { "1002", "20261210" } }, run.Rows("select Zamowienie, ReportDate from Mail order by Zamowienie"));
+                Assert.Equal(2, Directory.GetFiles(Path.Combine(run.Dir, "Archive")).Length);
             }
             finally
             {

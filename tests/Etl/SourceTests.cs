@@ -37,18 +37,19 @@ namespace Tests.Etl
         }
 
         [Theory]
-        [InlineData("Zamowienie;Odbiorca;Uwagi;Bledny\n1001;0100200;;4\n")]   // zły nagłówek
-        [InlineData("Zamowienie;Odbiorca;Uwagi;Palety\n1001;0100200;4\n")]    // zła liczba kolumn
-        public void E1_file_failing_its_checks_is_not_loaded_and_not_archived(string content)
+        [InlineData("Zamowienia_20261210.csv", "Zamowienie;Odbiorca;Uwagi;Bledny\n1001;0100200;;4\n")]   // zły nagłówek
+        [InlineData("Zamowienia_20261210.csv", "Zamowienie;Odbiorca;Uwagi;Palety\n1001;0100200;4\n")]    // zła liczba kolumn
+        [InlineData("Zamowienia_1.csv", "Zamowienie;Odbiorca;Uwagi;Palety\n1001;0100200;;4\n")]          // nazwa za krótka dla ReportDate
+        public void E1_file_failing_its_checks_is_not_loaded_and_not_archived(string file, string content)
         {
             using var run = new EtlRun();
             run.Write("SourceConfigs/Zamowienia.xml", Delimited("Zamowienia", "Zamowienia", "Zamowienia_*.csv"));
-            run.Write("Source/Zamowienia_20261210.csv", content);
+            run.Write("Source/" + file, content);
 
             run.Load();
 
             Assert.Empty(run.Rows("select * from Zamowienia"));
-            Assert.True(File.Exists(Path.Combine(run.Dir, "Source", "Zamowienia_20261210.csv")));
+            Assert.True(File.Exists(Path.Combine(run.Dir, "Source", file)));
         }
 
         [Fact]

@@ -339,6 +339,8 @@ namespace DistributionPlanningAssistant.Model.Session
                             {
                                 LocalXDockRecord = db.GeneralMDs.Where(md => md.ShipToID == "CHILI0001").SingleOrDefault();
                             }
+                            //magazyn nieznany albo bez xDocka w danych podstawowych: xDock klienta z General MD
+                            LocalXDockRecord ??= localXDock;
                         }
                         else
                         {
@@ -368,8 +370,8 @@ namespace DistributionPlanningAssistant.Model.Session
                             {
                                 GlobalXDockRecord = db.GeneralMDs.Where(md => md.ShipToID == "CHILI0001").SingleOrDefault();
                             }
-
-                            
+                            //magazyn nieznany albo bez xDocka w danych podstawowych: xDock klienta z General MD
+                            GlobalXDockRecord ??= globalXDock;
                         }
                         else
                         {

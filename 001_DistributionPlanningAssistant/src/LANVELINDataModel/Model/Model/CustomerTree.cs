@@ -151,7 +151,7 @@ namespace DistributionPlanningAssistant.Model.Model
                     results.AddRange(child.GetCustomers());
                 }
             }
-            else
+            else if (Customers != null) //węzeł grupy bez dzieci nie ma klienta
             {
                 if (!Customer.IsOnRoute)
                 {
@@ -176,7 +176,7 @@ namespace DistributionPlanningAssistant.Model.Model
                 }
                 return result;
             }
-            else
+            else if (Customers != null) //węzeł grupy bez dzieci nie ma klienta
             {
                 if (!Customer.IsOnRoute)
                 {
@@ -202,7 +202,7 @@ namespace DistributionPlanningAssistant.Model.Model
                 }
                 return result;
             }
-            else
+            else if (Customers != null) //węzeł grupy bez dzieci nie ma klienta
             {
                 if (!Customer.IsOnRoute)
                 {
@@ -228,7 +228,7 @@ namespace DistributionPlanningAssistant.Model.Model
                 }
                 return nbrOfPalets;
             }
-            else
+            else if (Customers != null) //węzeł grupy bez dzieci nie ma klienta
             {
                 if (!Customer.IsOnRoute)
                 {
@@ -279,7 +279,7 @@ namespace DistributionPlanningAssistant.Model.Model
                 if (this.Customers != null)
                 {
                     var comparer = new CustomerEqualityComparer();
-                    return comparer.Equals(this.Customer, _CustomerTree.Customer);
+                    return _CustomerTree.Customers != null && comparer.Equals(this.Customer, _CustomerTree.Customer);
                 }
                 else
                 {

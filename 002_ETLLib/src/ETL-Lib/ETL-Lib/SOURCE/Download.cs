@@ -71,6 +71,8 @@ namespace ETL.SOURCE.DOWNLOAD
         private string ArchiveTempPath;
         private string EmailPassword;
         private string ConfigName;
+        //załączniki przepuszczone przez filtr, czekające na zapisanie pliku
+        private List<Bodypart> attachmentsToSave = new List<Bodypart>();
 
         #region constructor
         public DownloadEmail(XDocument XML)
@@ -131,7 +133,9 @@ namespace ETL.SOURCE.DOWNLOAD
                     log.Info("Polaczono z " + EmailAddress);
                     log.Info("Czytanie wiadomośći ze skrzynki e-mail...");
                     uids = Client.Search(SearchCondition.SentSince(DateTime.Now.AddDays(-NumberOfDaysToCheckEmails())));
-                    uids = Client.Search(SearchCondition.GreaterThan(uids.Min()));
+                    //wszystkie wiadomości od najstarszej znalezionej (włącznie), o ile jakaś jest
+                    if (uids.Any())
+                        uids = Client.Search(SearchCondition.GreaterThan(uids.Min() - 1));
                     IEnumerable<MailMessage> messages = Client.GetMessages(uids, AttachmentFilter(processedEmailsFileName, readEmails));
                     foreach (MailMessage message in messages)
                     {
@@ -145,6 +149,10 @@ namespace ETL.SOURCE.DOWNLOAD
                                 {
                                     string DestFileName = String.Format("{0}_{1}{2}", Path.GetFileNameWithoutExtension(attachment.Name), DateTime.Now.ToString("yyyy-MM-dd_Hmmssfff"), Path.GetExtension(attachment.Name));
                                     SaveMailAttachment(attachment, this.DownloadPath, DestFileName);
+                                    //załącznik zapisujemy jako przetworzony dopiero po zapisaniu pliku
+                                    Bodypart part = attachmentsToSave.First(b => b.Parameters["name"] == attachment.Name);
+                                    attachmentsToSave.Remove(part);
+                                    SaveProcessedEmail(processedEmailsFileName, part);
                                 }
                                 else
                                 {
@@ -180,7 +188,7 @@ namespace ETL.SOURCE.DOWNLOAD
                         if (!readEmails.Contains(ConfigName + " " + EmailAddress + " " + body.Parameters["name"] + " " + body.Size.ToString()))
                         {
                             log.Info("Znaleziono zalacznik - " + body.Parameters["name"] + " - trwa pobieranie...");
-                            SaveProcessedEmail(processedEmailsFileName, body);
+                            attachmentsToSave.Add(body);
                             return true;
                         }
                         else

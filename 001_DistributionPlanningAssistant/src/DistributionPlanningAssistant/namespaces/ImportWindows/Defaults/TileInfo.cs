@@ -30,7 +30,7 @@ namespace ImportWindow
 
         public bool NotIsEditable
         {
-            get { return IsEditable; }
+            get { return !IsEditable; }
         }
 
         public bool IsEditable { get; set; }

@@ -68,18 +68,21 @@ namespace ImportWindow
 
         private void dgViewdata_RowEditEnding(object sender, DataGridRowEditEndingEventArgs e)
         {
+            // anulowana edycja nic nie zmienia
+            if (e.EditAction == DataGridEditAction.Cancel)
+                return;
             wasEdited = true;
             if (e.Row.GetIndex() < localCount)
             {
-                db.Entry(dgViewdata.SelectedItem).State = EntityState.Modified;
+                db.Entry(e.Row.Item).State = EntityState.Modified;
                 // Updates timestamp
-                try { db.Entry(dgViewdata.SelectedItem).Property("PSA_TIMESTAMP").CurrentValue = DateTime.Now; }
+                try { db.Entry(e.Row.Item).Property("PSA_TIMESTAMP").CurrentValue = DateTime.Now; }
                 catch (Exception) { }
             }
             else
             {
-                db.Entry(dgViewdata.SelectedItem).State = EntityState.Added;
-                try { db.Entry(dgViewdata.SelectedItem).Property("PSA_TIMESTAMP").CurrentValue = DateTime.Now; }
+                db.Entry(e.Row.Item).State = EntityState.Added;
+                try { db.Entry(e.Row.Item).Property("PSA_TIMESTAMP").CurrentValue = DateTime.Now; }
                 catch (Exception) { }
             }
         }
@@ -121,6 +124,14 @@ namespace ImportWindow
                     case MessageBoxResult.Yes:
                         break;
                     case MessageBoxResult.No:
+                        // odrzucenie zmian, aby nie zapisał ich później inny zapis wspólnego kontekstu
+                        foreach (var entry in db.ChangeTracker.Entries().ToList())
+                        {
+                            if (entry.State == EntityState.Added)
+                                entry.State = EntityState.Detached;
+                            else if (entry.State == EntityState.Modified)
+                                entry.Reload();
+                        }
                         return;
                 }
                 SaveChanges();

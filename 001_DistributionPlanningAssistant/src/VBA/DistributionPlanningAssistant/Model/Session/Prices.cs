@@ -132,7 +132,7 @@ namespace DistributionPlanningAssistant.Model.Session
                 Blad.SaveRecord();
             }
 
-            decimal price = priceList.First().Value;
+            decimal price = priceList.First().GetValueOrDefault(); //brak ceny w wierszu cennika jak cena zerowa
             if(price == decimal.Zero)
             {
                 return decimal.One;

@@ -54,6 +54,8 @@ namespace ETL.TransformLoad
         {
             try
             {
+                //usunięcie starych i wstawienie nowych danych w jednej transakcji - błąd przywraca stare dane DWH
+                using var transaction = db.Database.BeginTransaction();
                 //odłączenie od kontekstu EF wszystkich śledzonych wierszy (State = Detached)
                 foreach (var entry in db.ChangeTracker.Entries())
                 {
@@ -74,9 +76,6 @@ namespace ETL.TransformLoad
                     {
                         entitiesList.Add(CreateAndConvertRecord(dr));
                     }
-                    //Zaznaczamy import do DWH jako zakonczony sukcesem
-
-                    PSA.SetPSAStatusForSingleTable(0, 2, currentDataTable.TableName);
                     log.Info(currentDataTable.TableName + " DWH end");
                 }
                 if (entitiesList.Count != 0) //nie wstawiamy pustej listy
@@ -85,6 +84,12 @@ namespace ETL.TransformLoad
                     fillDbSet(entitiesList); //ustawienie flagi wierszów do dodania w EF
                 }
                 saveChangesToDB(); //zapisanie wszystkich zmian w DWH
+                transaction.Commit();
+                //Zaznaczamy import do DWH jako zakonczony sukcesem - dopiero po zapisaniu zmian w DWH
+                foreach (DataTable currentDataTable in dataTables)
+                {
+                    PSA.SetPSAStatusForSingleTable(0, 2, currentDataTable.TableName);
+                }
             }
             catch (Exception e)
             { throw; }

@@ -601,7 +601,7 @@ namespace DistributionPlanningAssistant.Model.Session
                     stop.NotifyPALChanged();
                 }
                 //jednak też na samej trasie trzeba odświerzyć Palety
-                this.NotifyChangesOnRoute();
+                route.NotifyChangesOnRoute();
              }
         }
         #endregion

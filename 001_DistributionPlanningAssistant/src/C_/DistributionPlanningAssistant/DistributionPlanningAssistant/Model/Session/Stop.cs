@@ -227,8 +227,8 @@ namespace DistributionPlanningAssistant.Model.Session
         #region Methods internal changes to X Dock Category
         private void RemoveFromLocalXDock()
         {
-            //wyszukanie stopa z informacją o customerze uzupełnionej informacja o xdocu
-            Stop XDockStop = this.Route.Stops.Where(s => s.Customer.ID == this.Customer.LocalXDockID).FirstOrDefault();
+            //wyszukanie stopa z informacją o customerze uzupełnionej informacja o xdocu (bez xDocka - stop domyślny "Nieznany")
+            Stop XDockStop = this.Route.Stops.Where(s => s.Customer.ID == (this.Customer.LocalXDockID ?? "Nieznany")).FirstOrDefault();
             if (XDockStop != null)
             {
                 if (XDockStop.XdocCustomers.Exists(s => s.Customer.ID == this.Customer.ID))
@@ -259,7 +259,7 @@ namespace DistributionPlanningAssistant.Model.Session
           
 
             ///if parent is there add child else if needed add parent and add child
-            Stop XDockStop = this.Route.Stops.Where(s => s.Customer.ID == this.Customer.LocalXDockID).FirstOrDefault();
+            Stop XDockStop = this.Route.Stops.Where(s => s.Customer.ID == xDockID).FirstOrDefault();
             if (XDockStop == null)
             {
                 //stworzenie parenta
@@ -333,7 +333,8 @@ namespace DistributionPlanningAssistant.Model.Session
             if (this._SelectedXDock != null)
             { 
             GeneralMD gmd = XdockRecordsMasterData.Where(x => x.ShipToID == _SelectedXDock.ShipToID).SingleOrDefault();
-                SelectedXDock = gmd;
+                //xDock, którego nie ma już w danych podstawowych, zostaje taki, jak go zapisano
+                SelectedXDock = gmd ?? _SelectedXDock;
             }
         }
 
