@@ -17,6 +17,8 @@ namespace DistributionPlanningAssistant.Model.Session
 
         #region local static items
         public static List<GeneralMD> XdockRecordsMasterData { get; private set; }
+        //ID stopa xDock dla klientów bez przypisanego Lokalnego Fresha
+        private const string UnknownXDockID = "Nieznany";
         #endregion
         #region public readonly props
         public Route Route { get; private set; }
@@ -227,8 +229,8 @@ namespace DistributionPlanningAssistant.Model.Session
         #region Methods internal changes to X Dock Category
         private void RemoveFromLocalXDock()
         {
-            //wyszukanie stopa z informacją o customerze uzupełnionej informacja o xdocu (bez xDocka - stop domyślny "Nieznany")
-            Stop XDockStop = this.Route.Stops.Where(s => s.Customer.ID == (this.Customer.LocalXDockID ?? "Nieznany")).FirstOrDefault();
+            //wyszukanie stopa z informacją o customerze uzupełnionej informacja o xdocu (bez xDocka - stop domyślny)
+            Stop XDockStop = this.Route.Stops.Where(s => s.Customer.ID == (this.Customer.LocalXDockID ?? UnknownXDockID)).FirstOrDefault();
             if (XDockStop != null)
             {
                 if (XDockStop.XdocCustomers.Exists(s => s.Customer.ID == this.Customer.ID))
@@ -252,7 +254,7 @@ namespace DistributionPlanningAssistant.Model.Session
             if (xDockID == null)
             {
                 //Jeżeli xDock = null, ustawia się na wartości domyślne
-                xDockID = "Nieznany";
+                xDockID = UnknownXDockID;
                 Errors er = new Errors(this.Customer, "Brak przypisanego Lokalnego Fresha");
                 er.SaveRecord();
             }
