@@ -19,19 +19,19 @@ namespace SRTools
             klucze = new Dictionary<string, SortedKey>();
         }
 
-        public void start(string nazwaOdcinaka)
+        public void start(string nazwaOdcinka)
         {
             sw.Stop();
             updatePrevious();
 
-            if (!klucze.ContainsKey(nazwaOdcinaka))
+            if (!klucze.ContainsKey(nazwaOdcinka))
             {
-                SortedKey k = new SortedKey(nazwaOdcinaka);
-                klucze.Add(nazwaOdcinaka, k);
+                SortedKey k = new SortedKey(nazwaOdcinka);
+                klucze.Add(nazwaOdcinka, k);
                 dane.Add(k, 0);
             }
 
-            ostatniKlucz = nazwaOdcinaka;
+            ostatniKlucz = nazwaOdcinka;
             sw.Restart();
         }
 
