@@ -208,7 +208,7 @@ namespace ETL.SOURCE
                     ReportDate = null;
                 }
             
-                HasHeader = ((string)XML.Element("Source").Element(SourceClass).Element("HasHeader").Value == "true");
+                HasHeader = (XML.Element("Source").Element(SourceClass).Element("HasHeader").Value == "true");
 
                 List<string> columns = new List<string>();
 
@@ -221,8 +221,8 @@ namespace ETL.SOURCE
                 HeaderPattern = columns.ToArray();
                 columns.Clear();
 
-                SourcePath = (string)XML.Element("Source").Element(SourceClass).Element("SourcePath").Value;
-                SourceFileMask = (string)XML.Element("Source").Element(SourceClass).Element("SourceFileMask").Value;
+                SourcePath = XML.Element("Source").Element(SourceClass).Element("SourcePath").Value;
+                SourceFileMask = XML.Element("Source").Element(SourceClass).Element("SourceFileMask").Value;
 
                 //Check for NotDataLine paramater in config
                 try
@@ -242,7 +242,7 @@ namespace ETL.SOURCE
             
             
             
-                OpenFileManual = (string)XML.Element("Source").Element(SourceClass).Element("OpenFileManual").Value == "true";
+                OpenFileManual = XML.Element("Source").Element(SourceClass).Element("OpenFileManual").Value == "true";
                 DownloadType = (DownloadTypes?)Enum.Parse(typeof(DownloadTypes), XML.Element("Source").Element(SourceClass).Element("DownloadType").Value);
                 DownloadInterface = DOWNLOAD.DownloadCreator.CreateDownloadType(XML);
                 UnpackType = (UnpackTypes?)Enum.Parse(typeof(UnpackTypes), XML.Element("Source").Element(SourceClass).Element("UnpackType").Value);

@@ -71,11 +71,11 @@ namespace ETL.SOURCE.UNPACK
             try
             {
                 string sClassName = "SourceConfig" + XML.Element("Source").Element("SourceType").Value;
-                CompressedPath = (string)XML.Element("Source").Element(sClassName).Element("Unpack" + XML.Element("Source").Element(sClassName).Element("UnpackType").Value).Element("CompressedPath").Value;
-                CompressedFileMask = (string)XML.Element("Source").Element(sClassName).Element("Unpack" + XML.Element("Source").Element(sClassName).Element("UnpackType").Value).Element("CompressedFileMask").Value;
+                CompressedPath = XML.Element("Source").Element(sClassName).Element("Unpack" + XML.Element("Source").Element(sClassName).Element("UnpackType").Value).Element("CompressedPath").Value;
+                CompressedFileMask = XML.Element("Source").Element(sClassName).Element("Unpack" + XML.Element("Source").Element(sClassName).Element("UnpackType").Value).Element("CompressedFileMask").Value;
                 try
                 {
-                    UnpackPassword = (string)XML.Element("Source").Element(sClassName).Element("Unpack" + XML.Element("Source").Element(sClassName).Element("UnpackType").Value).Element("UnpackPassword").Value;
+                    UnpackPassword = XML.Element("Source").Element(sClassName).Element("Unpack" + XML.Element("Source").Element(sClassName).Element("UnpackType").Value).Element("UnpackPassword").Value;
                 }
                 catch
                 {
@@ -131,8 +131,8 @@ namespace ETL.SOURCE.UNPACK
 
                                 zip1[i].FileName = newFileName;
                                 zip1[i].Extract(CompressedPath, ExtractExistingFileAction.Throw);
-                                File.Move(CompressedPath.ToString() + zip1[i].FileName, sSourcePath.ToString() + zip1[i].FileName);
-                                log.Debug("Plik " + zip1[i].FileName + " zawarty w pliku " + foundFile + ", o zgodnej z configiem masce, zostal wypakowany i zapisany do " + sSourcePath.ToString() + ".");
+                                File.Move(CompressedPath + zip1[i].FileName, sSourcePath + zip1[i].FileName);
+                                log.Debug("Plik " + zip1[i].FileName + " zawarty w pliku " + foundFile + ", o zgodnej z configiem masce, zostal wypakowany i zapisany do " + sSourcePath + ".");
                             }
                         }
                     }
@@ -159,8 +159,8 @@ namespace ETL.SOURCE.UNPACK
             try
             {
                 string sClassName = "SourceConfig" + XML.Element("Source").Element("SourceType").Value;
-                CompressedPath = (string)XML.Element("Source").Element(sClassName).Element("Unpack" + XML.Element("Source").Element(sClassName).Element("UnpackType").Value).Element("CompressedPath").Value;
-                CompressedFileMask = (string)XML.Element("Source").Element(sClassName).Element("Unpack" + XML.Element("Source").Element(sClassName).Element("UnpackType").Value).Element("CompressedFileMask").Value;
+                CompressedPath = XML.Element("Source").Element(sClassName).Element("Unpack" + XML.Element("Source").Element(sClassName).Element("UnpackType").Value).Element("CompressedPath").Value;
+                CompressedFileMask = XML.Element("Source").Element(sClassName).Element("Unpack" + XML.Element("Source").Element(sClassName).Element("UnpackType").Value).Element("CompressedFileMask").Value;
             }
             catch
             {
@@ -191,8 +191,8 @@ namespace ETL.SOURCE.UNPACK
                         string fileName = Path.GetFileName(entry.Key.Replace('\\', '/'));
                         string newFileName = string.Format("{0}_{1}{2}", Path.GetFileNameWithoutExtension(fileName),
                                     DateTime.Now.ToString("yyyy-MM-dd_HHmmssfff"), Path.GetExtension(fileName));
-                        entry.WriteToFile(sSourcePath.ToString() + newFileName, null);
-                        log.Debug("Plik " + fileName + " zawarty w pliku " + foundFile + ", o zgodnej z configiem masce, zostal wypakowany i zapisany do " + sSourcePath.ToString() + ".");
+                        entry.WriteToFile(sSourcePath + newFileName, null);
+                        log.Debug("Plik " + fileName + " zawarty w pliku " + foundFile + ", o zgodnej z configiem masce, zostal wypakowany i zapisany do " + sSourcePath + ".");
                     }
                 }
                 foundFile.Delete();

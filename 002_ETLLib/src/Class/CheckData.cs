@@ -15,7 +15,7 @@ namespace ETL
         string stageTableSource;
         bool[] KeyColumns;
         string[] HeaderPattern;
-        bool[] UpdateChcekColumns;
+        bool[] UpdateCheckColumns;
         SOURCE.IImportSource source;
         List<string> keys;
 
@@ -34,7 +34,7 @@ namespace ETL
                 HeaderPattern[i] = "\"" + source.getHeaderPattern()[i].Replace("\'", "") + "\"";
             }
 
-            this.UpdateChcekColumns = source.getUpdateCheckColumns();
+            this.UpdateCheckColumns = source.getUpdateCheckColumns();
 
             keys = ColumnsName(KeyColumns, HeaderPattern);
         }
@@ -66,7 +66,7 @@ namespace ETL
                 if (command.ExecuteScalar() != null)
                 {
                     SQLiteDataReader reader = command.ExecuteReader();
-                    PritnNullRecords(reader);
+                    PrintNullRecords(reader);
                     reader.Close();
                     flag = true;
                 }
@@ -131,7 +131,7 @@ namespace ETL
             return Convert.ToInt32(command.ExecuteScalar());
         }
 
-        private void PritnNullRecords(SQLiteDataReader reader)
+        private void PrintNullRecords(SQLiteDataReader reader)
         {
             log.Warn("\t Dane z pliku nie zostaly zaladowane poniewaz brakuje kluczy dla nastepujacych rekordow:");
             string headers = "";

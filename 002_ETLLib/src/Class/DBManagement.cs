@@ -238,34 +238,34 @@ namespace ETL
             //Ten kod służy do utworzenia tabel stage i PSA
             try
             {
-                string createTableQUery = null;
+                string createTableQuery = null;
                 //Pojedynczy query tworzacy tabelę
 
                 if (tableType == TableTypes.stage)
                 {
-                    createTableQUery = "create table " + sDBTableName + "(";
+                    createTableQuery = "create table " + sDBTableName + "(";
                     for (int i = 0; i < psaHeaders.Count; i++)
                     {
-                        createTableQUery = createTableQUery + QuoteIdentifier(HeaderName(psaHeaders[i].Header)) + " nvarchar, ";
+                        createTableQuery = createTableQuery + QuoteIdentifier(HeaderName(psaHeaders[i].Header)) + " nvarchar, ";
                     }
-                    createTableQUery = createTableQUery.TrimEnd(',', ' ');
-                    createTableQUery = createTableQUery + ")";
+                    createTableQuery = createTableQuery.TrimEnd(',', ' ');
+                    createTableQuery = createTableQuery + ")";
                 }
 
                 if (tableType == TableTypes.PSA)
                 {
-                    createTableQUery = "create table " + sDBTableName + "(Record_ID integer primary key autoincrement, ";
+                    createTableQuery = "create table " + sDBTableName + "(Record_ID integer primary key autoincrement, ";
                     for (int i = 0; i < psaHeaders.Count; i++)
                     {
-                        createTableQUery = createTableQUery + QuoteIdentifier(HeaderName(psaHeaders[i].Header)) + " nvarchar, ";
+                        createTableQuery = createTableQuery + QuoteIdentifier(HeaderName(psaHeaders[i].Header)) + " nvarchar, ";
                     }
-                    createTableQUery = createTableQUery + "PSA_TIMESTAMP datetime, DataState int)";
+                    createTableQuery = createTableQuery + "PSA_TIMESTAMP datetime, DataState int)";
                 }
 
 
                 sqlDB_Connection.Open();
 
-                SQLiteCommand DBCommand_SQL = new SQLiteCommand(createTableQUery, sqlDB_Connection);
+                SQLiteCommand DBCommand_SQL = new SQLiteCommand(createTableQuery, sqlDB_Connection);
 
                 DBCommand_SQL.ExecuteNonQuery();
                 log.Debug("Utworzono tabele " + sDBTableName + " w bazie danych SQL.");

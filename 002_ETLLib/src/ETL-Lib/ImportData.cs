@@ -87,10 +87,10 @@ namespace ETL
                     if (importSource is SourceConfigFileMultiSheetExcel)
                     {
                         var source = (SourceConfigFileMultiSheetExcel)importSource;
-                        if (source.Family.numberOfProccesedFiles == source.Family.ConfigFiles.Count && source.Family.familySuccess == true)
+                        if (source.Family.numberOfProcessedFiles == source.Family.ConfigFiles.Count && source.Family.familySuccess == true)
                         {
                             DBManagement.MultiSheetExcelProcess(DBPath, DBName, source);
-                            source.Family.numberOfProccesedFiles = 0;
+                            source.Family.numberOfProcessedFiles = 0;
                         }
                     }
                 }
@@ -193,17 +193,17 @@ namespace ETL
             {
                 var dataExtract = new DataExtract(DBPath, DBName);
 
-                List<string> sqlStatemenstList = dataExtract.GetSingleSQLsList(obligatoryColumns, optionalColumns, state);
+                List<string> sqlStatementsList = dataExtract.GetSingleSQLsList(obligatoryColumns, optionalColumns, state);
 
-                if (sqlStatemenstList != null)
+                if (sqlStatementsList != null)
                 {
-                    foreach (string sqlStatemenst in sqlStatemenstList)
+                    foreach (string sqlStatement in sqlStatementsList)
                     {
-                        var dt = DBManagement.getDataTable(sqlStatemenst, DBPath, DBName);
+                        var dt = DBManagement.getDataTable(sqlStatement, DBPath, DBName);
 
-                        int fromIndex = sqlStatemenst.LastIndexOf("FROM");
-                        int whereIndex = sqlStatemenst.LastIndexOf("WHERE");
-                        string tableName = sqlStatemenst.Substring(fromIndex + 6, whereIndex - fromIndex - 8);
+                        int fromIndex = sqlStatement.LastIndexOf("FROM");
+                        int whereIndex = sqlStatement.LastIndexOf("WHERE");
+                        string tableName = sqlStatement.Substring(fromIndex + 6, whereIndex - fromIndex - 8);
 
                         dt.TableName = tableName;
                         dataTablesList.Add(dt);

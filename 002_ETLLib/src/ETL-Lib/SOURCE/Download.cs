@@ -233,7 +233,7 @@ namespace ETL.SOURCE.DOWNLOAD
                 int NumberOfDays = 0;
                 if (Int32.TryParse(XMLConfig.DocumentElement.SelectSingleNode("NumberOfDaysToCheckEmails").InnerText, out NumberOfDays))
                 {
-                    return (int)NumberOfDays;
+                    return NumberOfDays;
                 }
                 else
                 {

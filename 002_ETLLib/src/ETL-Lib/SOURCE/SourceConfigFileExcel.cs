@@ -150,7 +150,7 @@ namespace ETL.SOURCE
             {
                 for (int i = 0; i < HeaderPattern.Length; i++)
                 {
-                    dt.Columns[i].ColumnName = HeaderPattern[i].ToString().Replace("'", "");
+                    dt.Columns[i].ColumnName = HeaderPattern[i].Replace("'", "");
                 }
             }
             catch

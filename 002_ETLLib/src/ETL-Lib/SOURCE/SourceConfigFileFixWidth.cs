@@ -35,9 +35,9 @@ namespace ETL.SOURCE
                 ColumnStartWidth = new int[NbrColumns, 2];
                 for (int i = 0; i < NbrColumns; i++)
                 {
-                    string[] ennumber = stringColumnStartWidth[i].Split(' ');
-                    ColumnStartWidth[i, 0] = Int32.Parse(ennumber[0]);
-                    ColumnStartWidth[i, 1] = Int32.Parse(ennumber[1]);
+                    string[] startWidth = stringColumnStartWidth[i].Split(' ');
+                    ColumnStartWidth[i, 0] = Int32.Parse(startWidth[0]);
+                    ColumnStartWidth[i, 1] = Int32.Parse(startWidth[1]);
                 }
             }
             catch

@@ -91,18 +91,18 @@ namespace ETL.SOURCE
                 Family.familySuccess = false;
             }
 
-            if (Family.numberOfProccesedFiles == Family.ConfigFiles.Count)
+            if (Family.numberOfProcessedFiles == Family.ConfigFiles.Count)
             {
                 Family.deleteSmallFiles();
                 if (Family.familySuccess == true)
                 {
-                    var Files = GetFileListByMask(this.SourcePath, Family.orginFileMasek);
+                    var Files = GetFileListByMask(this.SourcePath, Family.originFileMask);
                     foreach (var file in Files)
                         moveToArchive(this.ArchivePath, file);
                     Family.isDownloadedAndUnpacked = false;
                     foreach (SourceConfigFileMultiSheetExcel config in Family.ConfigFiles)
                     {
-                        config.SourceFileMask = Family.orginFileMasek;
+                        config.SourceFileMask = Family.originFileMask;
                     }
                 }
             }
@@ -128,8 +128,8 @@ namespace ETL.SOURCE
             public bool isDownloadedAndUnpacked;
             public SourceConfigFileMultiSheetExcel baseConfig;
             public List<string> smallFilesNames;
-            public int numberOfProccesedFiles;
-            public string orginFileMasek;
+            public int numberOfProcessedFiles;
+            public string originFileMask;
             public List<DataSet> datasets;
             public bool familySuccess = true;
 
@@ -142,7 +142,7 @@ namespace ETL.SOURCE
             {
                 datasets = new List<DataSet>();
                 baseConfig = ConfigFiles.First();
-                orginFileMasek = baseConfig.SourceFileMask;
+                originFileMask = baseConfig.SourceFileMask;
                 baseConfig.downloadAndUnpack();
                 splitFile();
                 isDownloadedAndUnpacked = true;
@@ -174,7 +174,7 @@ namespace ETL.SOURCE
 
             public void increaseCounter()
             {
-                this.numberOfProccesedFiles++;
+                this.numberOfProcessedFiles++;
             }
 
             internal void deleteSmallFiles()

@@ -75,8 +75,8 @@ namespace ETL.SOURCE.UNPACK
                                 FileStream fs = File.OpenWrite(System.IO.Path.Combine(this.CompressedPath, DestFileName));
                                 extractor.ExtractFile(extractor.ArchiveFileNames[i], fs);
                                 fs.Close();
-                                File.Move(System.IO.Path.Combine(this.CompressedPath, DestFileName), sSourcePath.ToString() + DestFileName);
-                                log.Debug("Plik " + extractor.ArchiveFileNames[i] + " zawarty w pliku " + CompressedFile + ", o zgodnej z configiem masce, zostal wypakowany i zapisany do " + sSourcePath.ToString() + ".");
+                                File.Move(System.IO.Path.Combine(this.CompressedPath, DestFileName), sSourcePath + DestFileName);
+                                log.Debug("Plik " + extractor.ArchiveFileNames[i] + " zawarty w pliku " + CompressedFile + ", o zgodnej z configiem masce, zostal wypakowany i zapisany do " + sSourcePath + ".");
                             }
                         }                        
                     }                    
