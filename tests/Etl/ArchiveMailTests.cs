@@ -34,7 +34,7 @@ namespace Tests.Etl
         }
 
         [Fact]
-        public void E5_xlsb_is_converted_to_xlsx_and_read()
+        public void xlsb_is_converted_to_xlsx_and_read()
         {
             using var run = new EtlRun();
             string xlsb = Path.Combine(run.Dir, "Source", "Excel1.xlsb");
@@ -57,7 +57,7 @@ namespace Tests.Etl
         [InlineData("ZIP")]
         [InlineData("SEVENZ")]
         [InlineData("RAR")]
-        public void E6_archive_is_unpacked_into_the_source_folder_and_loaded(string kind)
+        public void archive_is_unpacked_into_the_source_folder_and_loaded(string kind)
         {
             using var run = new EtlRun();
             Directory.Delete(Path.Combine(run.Dir, "Source"));  // pierwsze uruchomienie: folderu źródła jeszcze nie ma
@@ -85,7 +85,7 @@ namespace Tests.Etl
         }
 
         [Fact]
-        public void E7_email_attachment_is_downloaded_over_IMAP_once()
+        public void email_attachment_is_downloaded_over_IMAP_once()
         {
             using var run = new EtlRun();
             string script = Path.Combine(RepoRoot(), "tests", "imap", "dovecot.sh");

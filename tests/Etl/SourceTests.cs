@@ -17,7 +17,7 @@ namespace Tests.Etl
                 reportDate: mask.IndexOf('*') + " 8", parameters: "<ParamSQLMap>Kraj</ParamSQLMap><ParamValue>PL</ParamValue>", notDataLine: "#");
 
         [Fact]
-        public void E1_delimited_file_loads_into_PSA_with_report_date_params_archive_and_TechTable()
+        public void delimited_file_loads_into_PSA_with_report_date_params_archive_and_TechTable()
         {
             using var run = new EtlRun();
             run.Write("SourceConfigs/Zamowienia.xml", Delimited("Zamowienia", "Zamowienia", "Zamowienia_*.csv"));
@@ -40,7 +40,7 @@ namespace Tests.Etl
         [InlineData("Zamowienia_20261210.csv", "Zamowienie;Odbiorca;Uwagi;Bledny\n1001;0100200;;4\n")]   // zły nagłówek
         [InlineData("Zamowienia_20261210.csv", "Zamowienie;Odbiorca;Uwagi;Palety\n1001;0100200;4\n")]    // zła liczba kolumn
         [InlineData("Zamowienia_1.csv", "Zamowienie;Odbiorca;Uwagi;Palety\n1001;0100200;;4\n")]          // nazwa za krótka dla ReportDate
-        public void E1_file_failing_its_checks_is_not_loaded_and_not_archived(string file, string content)
+        public void file_failing_its_checks_is_not_loaded_and_not_archived(string file, string content)
         {
             using var run = new EtlRun();
             run.Write("SourceConfigs/Zamowienia.xml", Delimited("Zamowienia", "Zamowienia", "Zamowienia_*.csv"));
@@ -53,7 +53,7 @@ namespace Tests.Etl
         }
 
         [Fact]
-        public void E2_fixed_width_lines_are_cut_by_start_and_width()
+        public void fixed_width_lines_are_cut_by_start_and_width()
         {
             using var run = new EtlRun();
             string specific = "<ColumnStartWidth><Column>0 11</Column><Column>11 9</Column><Column>20 6</Column></ColumnStartWidth>";
@@ -84,7 +84,7 @@ namespace Tests.Etl
         [Theory]
         [InlineData(null, "Pierwszy")]
         [InlineData("Drugi", "Drugi")]
-        public void E3_excel_source_reads_first_sheet_or_named_sheet(string sheetName, string expectedSheet)
+        public void excel_source_reads_first_sheet_or_named_sheet(string sheetName, string expectedSheet)
         {
             using var run = new EtlRun();
             string specific = ExcelColumns + (sheetName == null ? "" : "<SheetName>" + sheetName + "</SheetName>") + "<InteropAllowed>false</InteropAllowed>";
@@ -98,7 +98,7 @@ namespace Tests.Etl
         }
 
         [Fact]
-        public void E4_multi_sheet_family_splits_sheets_loads_each_and_merges()
+        public void multi_sheet_family_splits_sheets_loads_each_and_merges()
         {
             using var run = new EtlRun();
             WriteFamily(run, "Arkusz", "Razem", "Regiony*.xlsx");
@@ -114,7 +114,7 @@ namespace Tests.Etl
         }
 
         [Fact]
-        public void E4_sheet_failing_its_checks_stops_the_merge_but_not_the_run()
+        public void sheet_failing_its_checks_stops_the_merge_but_not_the_run()
         {
             using var run = new EtlRun();
             WriteFamily(run, "Blad", "BledyRazem", "Bledy*.xlsx");
@@ -153,7 +153,7 @@ namespace Tests.Etl
         }
 
         [Fact]
-        public void E8_config_failing_the_schema_or_repeating_a_PSA_table_is_skipped()
+        public void config_failing_the_schema_or_repeating_a_PSA_table_is_skipped()
         {
             using var run = new EtlRun();
             run.Write("SourceConfigs/A.xml", Delimited("A", "Wspolna", "A_*.csv"));
@@ -171,7 +171,7 @@ namespace Tests.Etl
         [Theory]
         [InlineData("1001;0100200;;4\n1001;0100300;;2\n")]  // zdublowany klucz
         [InlineData("1001;0100200;;4\n;0100300;;2\n")]      // pusty klucz
-        public void E9_duplicate_or_empty_key_stops_the_load_to_PSA(string data)
+        public void duplicate_or_empty_key_stops_the_load_to_PSA(string data)
         {
             using var run = new EtlRun();
             run.Write("SourceConfigs/Zamowienia.xml", Delimited("Zamowienia", "Zamowienia", "Zamowienia_*.csv"));
@@ -184,7 +184,7 @@ namespace Tests.Etl
         }
 
         [Fact]
-        public void E10_library_calls_mark_sources_read_by_SQL_map_set_state_and_delete_PSA()
+        public void library_calls_mark_sources_read_by_SQL_map_set_state_and_delete_PSA()
         {
             using var run = new EtlRun();
             run.Write("SourceConfigs/A.xml", Delimited("A", "TabelaA", "A_*.csv"));

@@ -1,5 +1,5 @@
 #!/usr/bin/env bash
-# Serwer IMAP (Dovecot z Debiana) dla testu E7: własna konfiguracja w folderze DIR, tylko imaps na 127.0.0.1:PORT.
+# Serwer IMAP (Dovecot z Debiana) dla testu pobierania załączników e-mail: własna konfiguracja w folderze DIR, tylko imaps na 127.0.0.1:PORT.
 #   dovecot.sh start DIR PORT | deliver DIR PLIK.eml | stop DIR
 set -euo pipefail
 cmd=$1; dir=$2
