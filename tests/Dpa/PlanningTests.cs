@@ -82,7 +82,7 @@ namespace Tests.Dpa
         [Fact]
         public void D1_start_page_of_App_is_a_page_built_into_the_program()
         {
-            string app = Path.Combine(Etl.ArchiveMailTests.RepoRoot(), "001_DistributionPlanningAssistant", "src", "DistributionPlanningAssistant", "App.xaml");
+            string app = Path.Combine(Etl.ArchiveMailTests.RepoRoot(), "001_DistributionPlanningAssistant", "src", "App.xaml");
             string startup = (string)XDocument.Load(app).Root.Attribute("StartupUri");
             // WPF rozwiązuje względny StartupUri od korzenia aplikacji, a strony trzyma jako .baml małymi literami
             string baml = Path.ChangeExtension(startup.TrimStart('/'), ".baml").ToLowerInvariant();
@@ -96,7 +96,7 @@ namespace Tests.Dpa
         {
             string src = Path.Combine(Etl.ArchiveMailTests.RepoRoot(), "001_DistributionPlanningAssistant", "src");
             XNamespace x = "http://schemas.microsoft.com/winfx/2006/xaml";
-            var appKeys = XDocument.Load(Path.Combine(src, "DistributionPlanningAssistant", "App.xaml")).Descendants().Select(e => (string)e.Attribute(x + "Key"));
+            var appKeys = XDocument.Load(Path.Combine(src, "App.xaml")).Descendants().Select(e => (string)e.Attribute(x + "Key"));
             foreach (var file in Directory.GetFiles(src, "*.xaml", SearchOption.AllDirectories).Where(f => !f.Contains("/obj/") && !f.Contains("/bin/")))
             {
                 var doc = XDocument.Load(file);
@@ -110,7 +110,7 @@ namespace Tests.Dpa
         public void D5_stop_cards_bind_only_to_members_of_their_Stop()
         {
             string controls = Path.Combine(Etl.ArchiveMailTests.RepoRoot(), "001_DistributionPlanningAssistant", "src");
-            foreach (var file in new[] { "2.10/DistributionPlanningAssistant/UserControls/MiniOrder.xaml", "DistributionPlanningAssistant/UserControls/StopXDock.xaml" })
+            foreach (var file in new[] { "UserControls/MiniOrder.xaml", "UserControls/StopXDock.xaml" })
             {
                 var paths = Regex.Matches(File.ReadAllText(Path.Combine(controls, file)), @"\{Binding (?:Path=)?([\w.]+)(?![\w.=])").Select(m => m.Groups[1].Value).ToList();
                 Assert.NotEmpty(paths);
