@@ -29,7 +29,7 @@ namespace Tests.Dpa
         }
 
         [Fact]
-        public void D3_master_data_files_load_into_MDdb_with_cleaning_and_replace_old_rows()
+        public void master_data_files_load_into_MDdb_with_cleaning_and_replace_old_rows()
         {
             using var dpa = new DpaDatabase();
             var culture = CultureInfo.CurrentCulture;
@@ -80,7 +80,7 @@ namespace Tests.Dpa
         }
 
         [Fact]
-        public void D3_file_failing_its_checks_leaves_the_DWH_table_as_it_was()
+        public void file_failing_its_checks_leaves_the_DWH_table_as_it_was()
         {
             using var dpa = new DpaDatabase();
             dpa.WriteSheet("CennikKM", CennikKMHeaders, new[] { "1", "A", "", "", "694", "", "10-100", "", "", "", "", "", "2026-01-01", "", "1", "" });
@@ -119,7 +119,7 @@ namespace Tests.Dpa
         }
 
         [Fact]
-        public void D4_SAP_and_HIP_exports_load_into_LocalDB_and_master_data_syncs_from_MDdb()
+        public void SAP_and_HIP_exports_load_into_LocalDB_and_master_data_syncs_from_MDdb()
         {
             using var dpa = new DpaDatabase();
             File.WriteAllText(Path.Combine(dpa.SapDir, "Dane_SAP.csv"),

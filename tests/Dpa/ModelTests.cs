@@ -6,7 +6,7 @@ using DistributionPlanningAssistant.Model.Session;
 
 namespace Tests.Dpa
 {
-    // D1: sesja na dzień i dostawy z LocalDB (DataModel.LoadDeliveries), reguły palet dostawy
+    // Sesja na dzień i dostawy z LocalDB (DataModel.LoadDeliveries), reguły palet dostawy
     public class ModelTests
     {
         public static readonly DateTime Thursday = new DateTime(2026, 12, 10);
@@ -35,7 +35,7 @@ namespace Tests.Dpa
         }
 
         [Fact]
-        public void D1_new_session_builds_customers_from_SAP_HIP_groupage_and_schedule_then_updates_on_next_load()
+        public void new_session_builds_customers_from_SAP_HIP_groupage_and_schedule_then_updates_on_next_load()
         {
             using var dpa = new DpaDatabase();
             DpaDatabase.FillMasterData();

@@ -17,7 +17,7 @@ namespace Tests.Dpa
     public class PlanningTests
     {
         [Fact]
-        public void D2_session_saves_manually_and_automatically_keeps_20_auto_saves_and_loads_back()
+        public void session_saves_manually_and_automatically_keeps_20_auto_saves_and_loads_back()
         {
             using var dpa = new DpaDatabase();
             Directory.CreateDirectory("ManualSaves");
@@ -44,7 +44,7 @@ namespace Tests.Dpa
         }
 
         [Fact]
-        public void D5_TSP_price_is_found_by_TSP_warehouse_zip_and_date_window()
+        public void TSP_price_is_found_by_TSP_warehouse_zip_and_date_window()
         {
             var price = new CennikKM { TSPID = 7, StartSAP = "694", EndZip = "00-001", ValidFrom = new DateTime(2026, 12, 1), ValidTo = new DateTime(2026, 12, 31) };
             var tsp = new TSP { TSPID = 7, Warehouse = "694" };
@@ -58,7 +58,7 @@ namespace Tests.Dpa
         }
 
         [Fact]
-        public void D6_report_rows_become_an_excel_table_with_the_asked_formats()
+        public void report_rows_become_an_excel_table_with_the_asked_formats()
         {
             var rows = new List<ChiliReport> { new ChiliReport { Dzien = "Czw", KodShipTo = "0100200", Data = new DateTime(2026, 12, 10), GodzZal = new DateTime(2026, 12, 10, 5, 30, 0), DataRozladunku = new DateTime(2026, 12, 11), Awizacja = new DateTime(2026, 12, 11, 8, 0, 0) } };
             var table = ListToDataTable.ToDataTable((IList<ChiliReport>)rows, null);
@@ -80,7 +80,7 @@ namespace Tests.Dpa
         }
 
         [Fact]
-        public void D1_start_page_of_App_is_a_page_built_into_the_program()
+        public void start_page_of_App_is_a_page_built_into_the_program()
         {
             string app = Path.Combine(Etl.ArchiveMailTests.RepoRoot(), "001_DistributionPlanningAssistant", "src", "App.xaml");
             string startup = (string)XDocument.Load(app).Root.Attribute("StartupUri");
@@ -92,7 +92,7 @@ namespace Tests.Dpa
         }
 
         [Fact]
-        public void D8_every_StaticResource_key_of_a_screen_is_defined_where_the_screen_finds_it()
+        public void every_StaticResource_key_of_a_screen_is_defined_where_the_screen_finds_it()
         {
             string src = Path.Combine(Etl.ArchiveMailTests.RepoRoot(), "001_DistributionPlanningAssistant", "src");
             XNamespace x = "http://schemas.microsoft.com/winfx/2006/xaml";
@@ -107,7 +107,7 @@ namespace Tests.Dpa
         }
 
         [Fact]
-        public void D5_stop_cards_bind_only_to_members_of_their_Stop()
+        public void stop_cards_bind_only_to_members_of_their_Stop()
         {
             string controls = Path.Combine(Etl.ArchiveMailTests.RepoRoot(), "001_DistributionPlanningAssistant", "src");
             foreach (var file in new[] { "UserControls/MiniOrder.xaml", "UserControls/StopXDock.xaml" })

@@ -13,7 +13,7 @@ using static Tests.Dpa.ModelTests;
 
 namespace Tests.Dpa
 {
-    // D5: trasy tak, jak je łączą ekrany Planning/StaticRoute: VMMain.AddRoute, RouteVM.Drop, Route, Stop, ceny
+    // Trasy tak, jak je łączą ekrany Planning/StaticRoute: VMMain.AddRoute, RouteVM.Drop, Route, Stop, ceny
     public class RouteTests
     {
         // VMMain(DataModel) woła GetAndSortCustomers, które nazywa MessageBox (WPF nie ładuje się tutaj),
@@ -41,7 +41,7 @@ namespace Tests.Dpa
         private static Customer Shop(VMMain vm, string id) => vm.Customers.Single(c => c.ID == id);
 
         [Fact]
-        public void D5_group_and_customers_dropped_onto_routes_stops_moved_removed_and_deleted_route_gives_customers_back()
+        public void group_and_customers_dropped_onto_routes_stops_moved_removed_and_deleted_route_gives_customers_back()
         {
             var (dpa, vm) = Plan();
             using var _ = dpa;
@@ -85,7 +85,7 @@ namespace Tests.Dpa
         }
 
         [Fact]
-        public void D5_copy_splits_pallets_between_routes_and_the_session_loads_back_with_copies_and_Xdock_choice()
+        public void copy_splits_pallets_between_routes_and_the_session_loads_back_with_copies_and_Xdock_choice()
         {
             var (dpa, vm) = Plan();
             using var _ = dpa;
@@ -124,7 +124,7 @@ namespace Tests.Dpa
         }
 
         [Fact]
-        public void D5_TSP_prices_KM_price_and_local_and_central_Xdock_prices_make_the_route_price()
+        public void TSP_prices_KM_price_and_local_and_central_Xdock_prices_make_the_route_price()
         {
             var (dpa, vm) = Plan(Sap(80000004, "SKLEP0004", 5500));
             using var _ = dpa;
@@ -163,7 +163,7 @@ namespace Tests.Dpa
         }
 
         [Fact]
-        public void D5_customers_without_local_Xdock_share_one_unknown_Xdock_stop_and_load_back()
+        public void customers_without_local_Xdock_share_one_unknown_Xdock_stop_and_load_back()
         {
             var (dpa, vm) = Plan(Sap(80000007, "BRAK00001", 100), Sap(80000008, "BRAK00002", 100));
             using var _ = dpa;
