@@ -70,7 +70,7 @@ namespace Tests.Dpa
             Assert.False(first.HasStops);
 
             second.BuildRoute();
-            Assert.True(second.Route.isBulidNotReported);
+            Assert.True(second.Route.isBuildNotReported);
             Assert.True(Shop(vm, "SKLEP0001").IsBuilt);
             Assert.Single(Directory.GetFiles("AutoSaves"));
             second.ActivateRoute();

@@ -167,7 +167,7 @@ namespace DistributionPlanningAssistant.Converters
     }
 
     // Długość tekstu -> szerokość pola
-    public class StringtoWdithConverter : OneWayConverter
+    public class StringToWidthConverter : OneWayConverter
     {
         public override object Convert(object value, Type targetType, object parameter, CultureInfo culture)
             => (value is int length ? length : 0) * 7.0 + 10;

@@ -184,19 +184,19 @@ namespace DistributionPlanningAssistant.Reports
             rec.KodPocztowyRozladunku = customer.PostalCode;
             rec.MiejscowoscRozladunku = customer.City;
 
-            StringBuilder hiPr = new StringBuilder();
+            StringBuilder customerOrderNumbers = new StringBuilder();
             foreach (var d in customer.Deliveries)
             {
                 if (d.HasHIP && d.NumerZamowieniaKlienta != string.Empty)
                 {
-                    if (hiPr.Length != 0)
+                    if (customerOrderNumbers.Length != 0)
                     {
-                        hiPr.Append(", ");
+                        customerOrderNumbers.Append(", ");
                     }
-                    hiPr.Append(d.NumerZamowieniaKlienta);
+                    customerOrderNumbers.Append(d.NumerZamowieniaKlienta);
                 }
             }
-            rec.NumeryZamowienKlienta = hiPr.ToString().Trim();
+            rec.NumeryZamowienKlienta = customerOrderNumbers.ToString().Trim();
 
             StringBuilder del = new StringBuilder();
             foreach (var d in customer.Deliveries)
@@ -263,8 +263,8 @@ namespace DistributionPlanningAssistant.Reports
 
         private void SaveToExcelFiles()
         {
-            DataTable fresh = SRTools.ListToDataTable.ToDataTable((IList<FreshReport>)_fresh, (string)null);
-            DataTable chilli = SRTools.ListToDataTable.ToDataTable((IList<ChiliReport>)_chilli, (string)null);
+            DataTable fresh = SRTools.ListToDataTable.ToDataTable(_fresh, null);
+            DataTable chilli = SRTools.ListToDataTable.ToDataTable(_chilli, null);
 
             string freshFileName = ReturnFreeFileName("Fresh");
             string chilliFileName = ReturnFreeFileName("Chilli");

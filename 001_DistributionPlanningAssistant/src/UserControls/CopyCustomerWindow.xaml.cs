@@ -23,9 +23,9 @@ namespace DistributionPlanningAssistant.UserControls
         public int PalToFullCopy;
         public bool CloseByButton = false;
 
-        public CopyCustomerWindow(Stop currentStop, Point position, VMMain vMMain)
+        public CopyCustomerWindow(Stop currentStop, Point position, VMMain vmMain)
         {
-            this.VMMain = vMMain; 
+            this.VMMain = vmMain; 
             this.Topmost = true;
             this.Left = position.X;
             this.Top = position.Y;
@@ -40,9 +40,9 @@ namespace DistributionPlanningAssistant.UserControls
             this.PalToMove.Text = (currentStop.PAL / 2).ToString();
         }
 
-        public CopyCustomerWindow(Stop currentStop, VMMain vMMain)
+        public CopyCustomerWindow(Stop currentStop, VMMain vmMain)
         {
-            this.VMMain = vMMain; 
+            this.VMMain = vmMain; 
             this.Topmost = true;
             this.customer = currentStop.Customer;
             this.CurrentStop = currentStop;

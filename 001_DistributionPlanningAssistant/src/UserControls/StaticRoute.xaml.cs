@@ -18,16 +18,16 @@ namespace DistributionPlanningAssistant.UserControls
     /// </summary>
     public partial class StaticRoute : UserControl
     {
-        public bool CanDragUndDrop
+        public bool CanDragAndDrop
         {
-            get { return (bool)GetValue(CanDragUndDropProperty); }
-            set { SetValue(CanDragUndDropProperty, value); }
+            get { return (bool)GetValue(CanDragAndDropProperty); }
+            set { SetValue(CanDragAndDropProperty, value); }
         }
-        public static readonly DependencyProperty CanDragUndDropProperty = DependencyProperty.Register(
-            nameof(CanDragUndDrop), typeof(bool), typeof(StaticRoute),
-            new PropertyMetadata(false, CanDragUndDropHandler));
+        public static readonly DependencyProperty CanDragAndDropProperty = DependencyProperty.Register(
+            nameof(CanDragAndDrop), typeof(bool), typeof(StaticRoute),
+            new PropertyMetadata(false, CanDragAndDropHandler));
 
-        public static void CanDragUndDropHandler(DependencyObject sender, DependencyPropertyChangedEventArgs e)
+        public static void CanDragAndDropHandler(DependencyObject sender, DependencyPropertyChangedEventArgs e)
         {
             ((StaticRoute)sender).lvRouteOrders.AllowDrop = (bool)e.NewValue;
         }
@@ -35,7 +35,7 @@ namespace DistributionPlanningAssistant.UserControls
         public StaticRoute()
         {
             InitializeComponent();
-            lvRouteOrders.AllowDrop = CanDragUndDrop;
+            lvRouteOrders.AllowDrop = CanDragAndDrop;
         }
 
         private void cbKM_Checked(object sender, RoutedEventArgs e)

@@ -22,15 +22,15 @@ namespace DistributionPlanningAssistant.ViewModel
         public bool HasStops { get => Route.Stops.Count > 0; }
 
         private GeneralMD _SelectedXdockGlobal;
-        public static List<GeneralMD> GlobalXdocGlobalList { get; private set; }
-        public GeneralMD SelectedXdocGlobal
+        public static List<GeneralMD> GlobalXdockGlobalList { get; private set; }
+        public GeneralMD SelectedXdockGlobal
         {
             get
             {
                 if (_SelectedXdockGlobal == null)
                 {
-                    if (HasStops && GlobalXdocGlobalList != null)
-                        return GlobalXdocGlobalList.Where(gx => gx.ShipToID == Stops.First().Customer.GlobalXDockID).SingleOrDefault();
+                    if (HasStops && GlobalXdockGlobalList != null)
+                        return GlobalXdockGlobalList.Where(gx => gx.ShipToID == Stops.First().Customer.GlobalXDockID).SingleOrDefault();
                     else
                         return new GeneralMD();
                 }
@@ -52,7 +52,7 @@ namespace DistributionPlanningAssistant.ViewModel
                         }
 
                 }
-                NotifyPropertyChanged(nameof(SelectedXdocGlobal));
+                NotifyPropertyChanged(nameof(SelectedXdockGlobal));
             }
         }
 
@@ -136,7 +136,7 @@ namespace DistributionPlanningAssistant.ViewModel
             using (var db = new LocalDB())
             {
                 var XDockGlobalGlobal = db.GeneralMDs.Where(g => g.IsXdock == true).Where(g => g.ShipToID == "CHILI0001" || g.ShipToID == "CHILI0006");
-                GlobalXdocGlobalList = XDockGlobalGlobal.ToList();
+                GlobalXdockGlobalList = XDockGlobalGlobal.ToList();
             }
             Route.StopsListHasChanged += Route_StopsListHasChanged;
         }

@@ -23,22 +23,22 @@ namespace DistributionPlanningAssistant.ViewModel
 
         public int NbrOfUpdates { get; private set; }
 
-        private bool _AreSheduleOrdersVisible;
-        public bool AreSheduleOrdersVisible
+        private bool _AreScheduleOrdersVisible;
+        public bool AreScheduleOrdersVisible
         {
             set
             {
                 using (new WaitCursor())
                 {
-                    _AreSheduleOrdersVisible = value;
-                    NotifyPropertyChanged("AreSheduleOrdersVisible");
-                    RootTree.AreScheduleOrdersVisible = _AreSheduleOrdersVisible;
+                    _AreScheduleOrdersVisible = value;
+                    NotifyPropertyChanged("AreScheduleOrdersVisible");
+                    RootTree.AreScheduleOrdersVisible = _AreScheduleOrdersVisible;
                     NotifyPropertyChanged("RootTree");
                 }
             }
             get
             {
-                return _AreSheduleOrdersVisible;
+                return _AreScheduleOrdersVisible;
             }
         }
 
@@ -47,7 +47,7 @@ namespace DistributionPlanningAssistant.ViewModel
         public VMMain(DateTime dateTime)
         {
             NbrOfUpdates++;
-            _AreSheduleOrdersVisible = false;
+            _AreScheduleOrdersVisible = false;
             _Model = new DataModel(dateTime);
             VmErrors = VmErrors.GetInstance();
             VmErrors.SetPlanForDate(dateTime);
@@ -59,7 +59,7 @@ namespace DistributionPlanningAssistant.ViewModel
         public VMMain(DataModel dataModel)
         {
             NbrOfUpdates++;
-            _AreSheduleOrdersVisible = false;
+            _AreScheduleOrdersVisible = false;
             _Model = dataModel;
             VmErrors = VmErrors.GetInstance();
             VmErrors.SetPlanForDate(dataModel.PlanForDay);
@@ -115,7 +115,7 @@ namespace DistributionPlanningAssistant.ViewModel
             if (RootTree == null)
             {
                 RootTree = tempTree;
-                RootTree.AreScheduleOrdersVisible = AreSheduleOrdersVisible;
+                RootTree.AreScheduleOrdersVisible = AreScheduleOrdersVisible;
             }
             else
             {

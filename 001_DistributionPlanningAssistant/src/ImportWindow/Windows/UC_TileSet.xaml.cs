@@ -63,7 +63,7 @@ namespace ImportWindow
             int noTilesOptimalHorizontal = 4;
             int noTilesOptimalVertical = 3;
             int noTilesOptimalVerticalLittle = 2;
-            int noTilesOprimalHorizontalLittle = 2;
+            int noTilesOptimalHorizontalLittle = 2;
 
             int noTilesOverflow = noTiles % noTilesOptimalHorizontal;
             int noTilesOverflowLittleHorizontal = noTiles % noTilesOptimalVertical;
@@ -73,18 +73,18 @@ namespace ImportWindow
 
             if (noTiles < 9)
             {
-                for (int i = 0; i < noTilesOprimalHorizontalLittle; i++)
+                for (int i = 0; i < noTilesOptimalHorizontalLittle; i++)
                 {
                     var cd = new ColumnDefinition();
                     Tiles.ColumnDefinitions.Add(cd);
                 }
                 if (noTilesOverflowLittleVertical > 0)
                 {
-                    noRows = noTiles / noTilesOprimalHorizontalLittle + 1;
+                    noRows = noTiles / noTilesOptimalHorizontalLittle + 1;
                 }
                 else
                 {
-                    noRows = noTiles / noTilesOprimalHorizontalLittle;
+                    noRows = noTiles / noTilesOptimalHorizontalLittle;
                 }
                 for (int i = 0; i < noRows; i++)
                 {

@@ -52,7 +52,7 @@ namespace DistributionPlanningAssistant.Model.LoadInterface
                         if (table == nameof(CennikFresh))
                         {
                             DbSet<CennikFresh> mdTable = mdDb.CennikFreshes;
-                            DbSet<CennikFresh> table2 = db.CennikFreshes;
+                            DbSet<CennikFresh> localTable = db.CennikFreshes;
                             Counts[0] = mdTable.Count();
                             if (Counts[0] > 0)
                             {
@@ -64,11 +64,11 @@ namespace DistributionPlanningAssistant.Model.LoadInterface
                             {
                                 TimeStamps[0] = DateTime.MinValue;
                             }
-                            Counts[1] = table2.Count();
+                            Counts[1] = localTable.Count();
                             if (Counts[1] > 0)
                             {
 
-                                TimeStamps[1] = table2.Max(r => r.PSA_TIMESTAMP);
+                                TimeStamps[1] = localTable.Max(r => r.PSA_TIMESTAMP);
                             }
                             else
                             {
@@ -78,7 +78,7 @@ namespace DistributionPlanningAssistant.Model.LoadInterface
                         if (table == nameof(CennikKM))
                         {
                             DbSet<CennikKM> mdTable = mdDb.CennikKMs;
-                            DbSet<CennikKM> table2 = db.CennikKMs;
+                            DbSet<CennikKM> localTable = db.CennikKMs;
                             Counts[0] = mdTable.Count();
                             if (Counts[0] > 0)
                             {
@@ -88,10 +88,10 @@ namespace DistributionPlanningAssistant.Model.LoadInterface
                             {
                                 TimeStamps[0] = DateTime.MinValue;
                             }
-                            Counts[1] = table2.Count();
+                            Counts[1] = localTable.Count();
                             if (Counts[1] > 0)
                             {
-                                TimeStamps[1] = table2.Max(r => r.PSA_TIMESTAMP);
+                                TimeStamps[1] = localTable.Max(r => r.PSA_TIMESTAMP);
                             }
                             else
                             {
@@ -101,7 +101,7 @@ namespace DistributionPlanningAssistant.Model.LoadInterface
                         if (table == nameof(DistanceMatrix))
                         {
                             DbSet<DistanceMatrix> mdTable = mdDb.DistanceMatrices;
-                            DbSet<DistanceMatrix> table2 = db.DistanceMatrices;
+                            DbSet<DistanceMatrix> localTable = db.DistanceMatrices;
                             Counts[0] = mdTable.Count();
                             if (Counts[0] > 0)
                             {
@@ -111,10 +111,10 @@ namespace DistributionPlanningAssistant.Model.LoadInterface
                             {
                                 TimeStamps[0] = DateTime.MinValue;
                             }
-                            Counts[1] = table2.Count();
+                            Counts[1] = localTable.Count();
                             if (Counts[1] > 0)
                             {
-                                TimeStamps[1] = table2.Max(r => r.PSA_TIMESTAMP);
+                                TimeStamps[1] = localTable.Max(r => r.PSA_TIMESTAMP);
                             }
                             else
                             {
@@ -124,7 +124,7 @@ namespace DistributionPlanningAssistant.Model.LoadInterface
                         if (table == nameof(GeneralMD))
                         {
                             DbSet<GeneralMD> mdTable = mdDb.GeneralMDs;
-                            DbSet<GeneralMD> table2 = db.GeneralMDs;
+                            DbSet<GeneralMD> localTable = db.GeneralMDs;
                             Counts[0] = mdTable.Count();
                             if (Counts[0] > 0)
                             {
@@ -134,10 +134,10 @@ namespace DistributionPlanningAssistant.Model.LoadInterface
                             {
                                 TimeStamps[0] = DateTime.MinValue;
                             }
-                            Counts[1] = table2.Count();
+                            Counts[1] = localTable.Count();
                             if (Counts[1] > 0)
                             {
-                                TimeStamps[1] = table2.Max(r => r.PSA_TIMESTAMP);
+                                TimeStamps[1] = localTable.Max(r => r.PSA_TIMESTAMP);
                             }
                             else
                             {
@@ -148,7 +148,7 @@ namespace DistributionPlanningAssistant.Model.LoadInterface
                         {
 
                             DbSet<Groupage> mdTable = mdDb.Groupages;
-                            DbSet<Groupage> table2 = db.Groupages;
+                            DbSet<Groupage> localTable = db.Groupages;
                             Counts[0] = mdTable.Count();
                             if (Counts[0] > 0)
                             {
@@ -158,10 +158,10 @@ namespace DistributionPlanningAssistant.Model.LoadInterface
                             {
                                 TimeStamps[0] = DateTime.MinValue;
                             }
-                            Counts[1] = table2.Count();
+                            Counts[1] = localTable.Count();
                             if (Counts[1] > 0)
                             {
-                                TimeStamps[1] = table2.Max(r => r.PSA_TIMESTAMP);
+                                TimeStamps[1] = localTable.Max(r => r.PSA_TIMESTAMP);
                             }
                             else
                             {
@@ -171,7 +171,7 @@ namespace DistributionPlanningAssistant.Model.LoadInterface
                         if (table == nameof(MD_PLOD))
                         {
                             DbSet<MD_PLOD> mdTable = mdDb.MD_PLOD;
-                            DbSet<MD_PLOD> table2 = db.MD_PLOD;
+                            DbSet<MD_PLOD> localTable = db.MD_PLOD;
                             Counts[0] = mdTable.Count();
                             if (Counts[0] > 0)
                             {
@@ -181,10 +181,10 @@ namespace DistributionPlanningAssistant.Model.LoadInterface
                             {
                                 TimeStamps[0] = DateTime.MinValue;
                             }
-                            Counts[1] = table2.Count();
+                            Counts[1] = localTable.Count();
                             if (Counts[1] > 0)
                             {
-                                TimeStamps[1] = table2.Max(r => r.PSA_TIMESTAMP);
+                                TimeStamps[1] = localTable.Max(r => r.PSA_TIMESTAMP);
                             }
                             else
                             {

@@ -39,7 +39,7 @@ namespace DistributionPlanningAssistant.Model.Model
             }
         }
         public ObservableCollection<CustomerTree> ChildTrees { get; set; }
-        public int NbrofChildrens
+        public int NbrOfChildren
         {
             get
             {
@@ -54,7 +54,7 @@ namespace DistributionPlanningAssistant.Model.Model
             }
         }
 
-        public int NbrOfDelivieres
+        public int NbrOfDeliveries
         {
             get
             {
@@ -62,11 +62,11 @@ namespace DistributionPlanningAssistant.Model.Model
             }
         }
 
-        public decimal NbrOfPalets
+        public decimal NbrOfPallets
         {
             get
             {
-                return (decimal)getNumberOfPallets();
+                return getNumberOfPallets();
             }
         }
 
@@ -74,7 +74,7 @@ namespace DistributionPlanningAssistant.Model.Model
         {
             get
             {
-                bool has_kids = NbrofChildrens > 0;
+                bool has_kids = NbrOfChildren > 0;
                 return has_kids ;
             }
         }
@@ -135,9 +135,9 @@ namespace DistributionPlanningAssistant.Model.Model
             NotifyPropertyChanged("Customers");
             NotifyPropertyChanged("ChildTrees");
             NotifyPropertyChanged("NbrOfCustomers");
-            NotifyPropertyChanged("NbrOfPalets");
-            NotifyPropertyChanged("NbrofChildrens");
-            NotifyPropertyChanged("NbrOfDelivieres");
+            NotifyPropertyChanged("NbrOfPallets");
+            NotifyPropertyChanged("NbrOfChildren");
+            NotifyPropertyChanged("NbrOfDeliveries");
             NotifyPropertyChanged("HasVisibleKids");
         }
 
@@ -198,7 +198,7 @@ namespace DistributionPlanningAssistant.Model.Model
             {
                 foreach (CustomerTree child in ChildTrees)
                 {
-                    result = result + child.NbrOfDelivieres;
+                    result = result + child.NbrOfDeliveries;
                 }
                 return result;
             }
@@ -267,7 +267,7 @@ namespace DistributionPlanningAssistant.Model.Model
 
         public override int GetHashCode()
         {
-            return this.NbrOfDelivieres.GetHashCode();
+            return this.NbrOfDeliveries.GetHashCode();
         }
 
         public override bool Equals(object obj)

@@ -77,15 +77,15 @@ namespace DistributionPlanningAssistant.Model.Model
                     {
 
                         List<Customer> customersOnSaturdayRoute = customers.Where(c => c.IsOnRoute == false).ToList();
-                        List<Customer> customersOnOhterRoutesTELDAREL = customers.Where(c => c.IsOnRoute == true && c.IsBuilt == false).ToList();
+                        List<Customer> customersOnOtherRoutesTELDAREL = customers.Where(c => c.IsOnRoute == true && c.IsBuilt == false).ToList();
                         if (customersOnSaturdayRoute.Count > 0)
                         {
                             customersOnSaturdayRoute.First().AddDelivery(newDel);
                             _Deliveries.Add(newDel);
                         }
-                        else if (customersOnOhterRoutesTELDAREL.Count > 0)
+                        else if (customersOnOtherRoutesTELDAREL.Count > 0)
                         {
-                            customersOnOhterRoutesTELDAREL.First().AddDelivery(newDel);
+                            customersOnOtherRoutesTELDAREL.First().AddDelivery(newDel);
                             _Deliveries.Add(newDel);
                         }
                         else
@@ -182,15 +182,15 @@ namespace DistributionPlanningAssistant.Model.Model
                 if (newCustomersHIP.Count > 0)
                 {
                     List<string> allCustomerIDs = db.Errors.Where(e => e.SessionDate == this.PlanForDay.Date).Select(e => e.Customer).ToList();
-                    List<string> notCountedShipTosToEence = newCustomersHIP.Select(c => c.ID).Except(allCustomerIDs).ToList();
+                    List<string> shipTosWithoutError = newCustomersHIP.Select(c => c.ID).Except(allCustomerIDs).ToList();
 
-                    List<Errors> errorz = new List<Errors>();
-                    foreach (string shipToId in notCountedShipTosToEence)
+                    List<Errors> newErrors = new List<Errors>();
+                    foreach (string shipToId in shipTosWithoutError)
                     {
-                        Delivery ncstToDel = NewDeliveryCollection.Where(d=>d.Customer.ID == shipToId).FirstOrDefault();
-                        errorz.Add(new Errors(ncstToDel.Customer, "W tabeli GeneralMd brakuje tego klienta"));
+                        Delivery shipToDelivery = NewDeliveryCollection.Where(d=>d.Customer.ID == shipToId).FirstOrDefault();
+                        newErrors.Add(new Errors(shipToDelivery.Customer, "W tabeli GeneralMd brakuje tego klienta"));
                     }
-                    db.Errors.AddRange(errorz);
+                    db.Errors.AddRange(newErrors);
                     db.SaveChanges();
                 }
             }

@@ -774,7 +774,7 @@ namespace DistributionPlanningAssistant.Model.Session
             Preformatting = HipRecord.Preformatting.Value;
             PalMD = (int)HipRecord.PalMD.Value;
             Pal = (int)HipRecord.Pal.Value;
-            Weight = (decimal)HipRecord.Weight.Value;
+            Weight = HipRecord.Weight.Value;
             Status = (byte)HipRecord.Status.Value;
 
             Car = HipRecord.Car.Value;

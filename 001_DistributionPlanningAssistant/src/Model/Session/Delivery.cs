@@ -70,7 +70,7 @@ namespace DistributionPlanningAssistant.Model.Session
         /// <summary>
         /// Is customer ordering for today?
         /// </summary>
-        public bool OnShedule { get
+        public bool OnSchedule { get
             {
                 return this.Customer.IsOrderScheduled(this.RequestDeliveryDate.DayOfWeek);
             } }
@@ -280,13 +280,13 @@ namespace DistributionPlanningAssistant.Model.Session
         /// based on information that come from HIP as this will be the most complete information system
         /// from our perspective. (2020)
         /// </summary>
-        /// <param name="SheduledCustomer"></param>
+        /// <param name="ScheduledCustomer"></param>
         /// <param name="PlanForDay">Date that delivery was planned for</param>
-        public Delivery(Customer SheduledCustomer, DateTime PlanForDay)
+        public Delivery(Customer ScheduledCustomer, DateTime PlanForDay)
         {
             this._PlanForDay = PlanForDay;
             this.Changer = new DeliveryChanger(this);
-            this.Customer = SheduledCustomer;
+            this.Customer = ScheduledCustomer;
         }
 
 

@@ -17,7 +17,7 @@ namespace DistributionPlanningAssistant.Model.Session
         public event EventHandler StopsListHasChanged;
         
         #region number of routes & ID
-        private static Int32 NummberOFRoutes; //klasa ma wiedzieć ile wystąpień tej klasy zostało stworzonoych
+        private static Int32 NumberOfRoutes; //klasa ma wiedzieć ile wystąpień tej klasy zostało stworzonoych
         public Int32 ID { get; }
         #endregion
         #region routes list
@@ -29,8 +29,8 @@ namespace DistributionPlanningAssistant.Model.Session
         public Route(string StaticName, DateTime PlanForDate, DataModel model)
         {
             this.model = model;
-            NummberOFRoutes++;
-            this.ID = NummberOFRoutes;
+            NumberOfRoutes++;
+            this.ID = NumberOfRoutes;
             Stops = new List<Stop>();            
             StaticRouteName = StaticName;
             this.PlanForDate = PlanForDate;
@@ -63,7 +63,7 @@ namespace DistributionPlanningAssistant.Model.Session
         public List<Stop> Stops { get; }
         #endregion
 
-        #region Public Properteis
+        #region Public Properties
 
         public string StaticRouteName { get; set; }
         public string RouteName { get; set; }
@@ -80,14 +80,14 @@ namespace DistributionPlanningAssistant.Model.Session
         }
 
         public bool isBuildRoute { get; private set; }
-        public bool isBulidNotReported
+        public bool isBuildNotReported
         {
             get
             {
                 return isBuildRoute && !this.WasReported;
             }
         }
-        public bool isBulidAndReported
+        public bool isBuildAndReported
         {
             get
             {
@@ -151,7 +151,7 @@ namespace DistributionPlanningAssistant.Model.Session
                 NotifyPropertyChanged();
                 NotifyPropertyChanged("RoutePrice");
                 NotifyPropertyChanged("CentralXDockPrice");
-                this.Stops.ForEach(s => s.NotifyRouteIsXdockChenge());
+                this.Stops.ForEach(s => s.NotifyRouteIsXdockChange());
             }
         }
         public GeneralMD SelectedXDockCentral { get; set; }
@@ -205,8 +205,8 @@ namespace DistributionPlanningAssistant.Model.Session
             get { return this._WasReported; }
             set { _WasReported = value;
                 NotifyPropertyChanged();
-                NotifyPropertyChanged("isBulidAndReported");
-                NotifyPropertyChanged("isBulidNotReported");
+                NotifyPropertyChanged("isBuildAndReported");
+                NotifyPropertyChanged("isBuildNotReported");
             }
         }
                 
@@ -325,10 +325,10 @@ namespace DistributionPlanningAssistant.Model.Session
             Customer stopsCustomer = stop.Customer;
 
             stopsCustomer.CustomerChanged += Customer_CustomerChanged;
-            if (this.HasCustomerByID(stop.Customer, out Customer foundedCustomer))
+            if (this.HasCustomerByID(stop.Customer, out Customer foundCustomer))
             {
                 //Jeżeli klient już istanie należy połączyć istniejący obiekt z dodanym
-                foundedCustomer.MergeCustomers(stopsCustomer);
+                foundCustomer.MergeCustomers(stopsCustomer);
             }
             else
             {           
@@ -445,8 +445,8 @@ namespace DistributionPlanningAssistant.Model.Session
             this.isBuildRoute = true;
             this.Stops.ForEach(s=>s.BuiltMovement(isBuilt:true));
             NotifyPropertyChanged("isBuildRoute");
-            NotifyPropertyChanged("isBulidAndReported");
-            NotifyPropertyChanged("isBulidNotReported");
+            NotifyPropertyChanged("isBuildAndReported");
+            NotifyPropertyChanged("isBuildNotReported");
         }
 
         //Active - odpowiednio do stanowiska wymusi wyświetlenie odpowiednich klientów i okienek edycji
@@ -455,8 +455,8 @@ namespace DistributionPlanningAssistant.Model.Session
             this.isBuildRoute = false;
             this.Stops.ForEach(s => s.BuiltMovement(isBuilt: false));
             NotifyPropertyChanged("isBuildRoute");
-            NotifyPropertyChanged("isBulidAndReported");
-            NotifyPropertyChanged("isBulidNotReported");
+            NotifyPropertyChanged("isBuildAndReported");
+            NotifyPropertyChanged("isBuildNotReported");
         }
 
         #endregion

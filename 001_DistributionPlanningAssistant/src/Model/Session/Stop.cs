@@ -301,7 +301,7 @@ namespace DistributionPlanningAssistant.Model.Session
             PropertyChanged?.Invoke(this, new PropertyChangedEventArgs(propertyName));
         }
 
-        public void NotifyRouteIsXdockChenge()
+        public void NotifyRouteIsXdockChange()
         {
             NotifyPropertyChanged("IsXdockLocalOrCentral");
         }
