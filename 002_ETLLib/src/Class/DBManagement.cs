@@ -45,8 +45,7 @@ namespace ETL
                     SyncMode = SynchronizationModes.Off                     //Wyłącza synchronizację zapisu na dysk
                 };
 
-                SQLiteConnection stConnection = new SQLiteConnection(tsConnectionString.ConnectionString);
-                return stConnection;
+                return new SQLiteConnection(tsConnectionString.ConnectionString);
             }
 
             catch
