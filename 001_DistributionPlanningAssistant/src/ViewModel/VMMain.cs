@@ -137,21 +137,21 @@ namespace DistributionPlanningAssistant.ViewModel
                 {
                     var regionNode = new CustomerTree(region.Key);
                     rootNode.AddChild(regionNode);
-                    var pLoDs = from d in region.ToList()
+                    var packages = from d in region.ToList()
                                 group d by d.PlodInfo.Paczka into g
                                 select g;
 
-                    foreach (var pLoD in pLoDs)
+                    foreach (var package in packages)
                     {
-                        var pLoDNode = new CustomerTree(pLoD.Key);
-                        regionNode.AddChild(pLoDNode);
-                        var plods = from d in pLoD.ToList()
+                        var packageNode = new CustomerTree(package.Key);
+                        regionNode.AddChild(packageNode);
+                        var plods = from d in package.ToList()
                                     group d by d.PlodInfo.PLOD into g
                                     select g;
                         foreach (var plod in plods.ToList())
                         {
                             var plodNode = new CustomerTree(plod.Key);
-                            pLoDNode.AddChild(plodNode);
+                            packageNode.AddChild(plodNode);
 
 
                             foreach (var customer in plod.ToList())

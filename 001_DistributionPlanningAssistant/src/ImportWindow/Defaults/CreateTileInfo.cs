@@ -122,8 +122,7 @@ namespace ImportWindow
         public int getNoRecords(string tableName)
         {
             string query = "SELECT COUNT(*) FROM " + QuoteTableName(tableName);
-            int ic = db.Database.SqlQuery<int>(query).First();
-            return ic;
+            return db.Database.SqlQuery<int>(query).First();
         }
 
     }

@@ -203,8 +203,7 @@ namespace DistributionPlanningAssistant.Model.LoadInterface
                 hasDifferences = false;
                 info = "Can not connect to Databases";
             }
-            DifferenceInfo result = new DifferenceInfo(hasDifferences, info);
-            return result;
+            return new DifferenceInfo(hasDifferences, info);
         }
     }
     class DifferenceInfo

@@ -202,8 +202,7 @@ namespace DistributionPlanningAssistant.Model.Model
             var existingDelivery = Collection.Where(d => d.DeliveryID == DeliveryNumber);
             if (existingDelivery.Count() > 0)
             {
-                Delivery selectedDel = existingDelivery.First();
-                return selectedDel;
+                return existingDelivery.First();
             }
             else
             {
