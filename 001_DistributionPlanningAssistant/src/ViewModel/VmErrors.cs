@@ -15,7 +15,7 @@ namespace DistributionPlanningAssistant.ViewModel
         private List<Errors> _ErrorsInDb;
         private List<Errors> _NewErrors;
 
-        private DateTime _PlanFordate;
+        private DateTime _PlanForDate;
 
         public event PropertyChangedEventHandler PropertyChanged;
 
@@ -43,7 +43,7 @@ namespace DistributionPlanningAssistant.ViewModel
         }
         public void SetPlanForDate(DateTime planForDate)
         {
-            _PlanFordate = planForDate;
+            _PlanForDate = planForDate;
             Errors = new ObservableCollection<Errors>(_ErrorsInDb.Where(e => e.SessionDate.Equals(planForDate)).ToList());
             NotifyPropertyChanged(nameof(Errors));
         }
