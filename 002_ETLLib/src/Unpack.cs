@@ -111,28 +111,28 @@ namespace ETL.SOURCE.UNPACK
                     string fullName = foundFile.FullName;
                     log.Debug("Znaleziono plik " + foundFile + " o poprawnej masce.");
 
-                    using (ZipFile zip1 = ZipFile.Read(fullName))
+                    using (ZipFile zip = ZipFile.Read(fullName))
                     {
                         if (UnpackPassword != null)
                         {
-                            zip1.Password = UnpackPassword;
-                            zip1.Encryption = EncryptionAlgorithm.PkzipWeak;
+                            zip.Password = UnpackPassword;
+                            zip.Encryption = EncryptionAlgorithm.PkzipWeak;
                         }
 
-                        for (int i = 0; i < zip1.Count; i++)
+                        for (int i = 0; i < zip.Count; i++)
                         {
                             fileCheck = new Wildcard(SourceFileMask, RegexOptions.IgnoreCase);
 
-                            if (fileCheck.IsMatch(zip1[i].FileName))
+                            if (fileCheck.IsMatch(zip[i].FileName))
                             {
-                                string newPath = string.Format("{0}{1}", CompressedPath, zip1[i].FileName);
+                                string newPath = string.Format("{0}{1}", CompressedPath, zip[i].FileName);
                                 string newFileName = string.Format("{0}_{1}{2}", Path.GetFileNameWithoutExtension(newPath),
                                             DateTime.Now.ToString("yyyy-MM-dd_HHmmssfff"), Path.GetExtension(newPath));
 
-                                zip1[i].FileName = newFileName;
-                                zip1[i].Extract(CompressedPath, ExtractExistingFileAction.Throw);
-                                File.Move(CompressedPath + zip1[i].FileName, sSourcePath + zip1[i].FileName);
-                                log.Debug("Plik " + zip1[i].FileName + " zawarty w pliku " + foundFile + ", o zgodnej z configiem masce, zostal wypakowany i zapisany do " + sSourcePath + ".");
+                                zip[i].FileName = newFileName;
+                                zip[i].Extract(CompressedPath, ExtractExistingFileAction.Throw);
+                                File.Move(CompressedPath + zip[i].FileName, sSourcePath + zip[i].FileName);
+                                log.Debug("Plik " + zip[i].FileName + " zawarty w pliku " + foundFile + ", o zgodnej z configiem masce, zostal wypakowany i zapisany do " + sSourcePath + ".");
                             }
                         }
                     }

@@ -151,12 +151,12 @@ namespace ETL
             try
             {
                 //adding timestamp to psaheader collections
-                SOURCE.PSAHeader psaTS1 = new SOURCE.PSAHeader()
+                SOURCE.PSAHeader psaTimestamp = new SOURCE.PSAHeader()
                 {
                     Header = "'PSA_TIMESTAMP'",
                     SQLMap = "PSA_TIMESTAMP",
                 };
-                lPsaHeaders.Add(psaTS1);
+                lPsaHeaders.Add(psaTimestamp);
 
 
                 //Nazwa tabeli ustawiona
@@ -187,7 +187,7 @@ namespace ETL
                 }
                 sqlDB_Connection.Close();
                 //Removing psa Timestamp
-                lPsaHeaders.Remove(psaTS1);
+                lPsaHeaders.Remove(psaTimestamp);
             }
             catch
             {

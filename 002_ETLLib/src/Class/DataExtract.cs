@@ -206,12 +206,12 @@ namespace ETL
             {
                 string PSAColumnName = null;
                 //Iterujemy po wierszach tablicy 
-                foreach (DataRow row1 in techDataTable.Rows)
+                foreach (DataRow row in techDataTable.Rows)
                 {
                     //Jeżeli pole SQLMap = szukanej nazwie, oraz nazwie tablicy - ustalamy nazwę PSA
-                    if (row1[0].ToString() == SQLMapColumnName && row1[1].ToString() == PSATableName)
+                    if (row[0].ToString() == SQLMapColumnName && row[1].ToString() == PSATableName)
                     {
-                        return PSAColumnName = row1[2].ToString(); //Zwracamy nazwę PSA
+                        return PSAColumnName = row[2].ToString(); //Zwracamy nazwę PSA
                     }
                 }
                 return PSAColumnName;
