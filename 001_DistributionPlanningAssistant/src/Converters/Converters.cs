@@ -78,13 +78,13 @@ namespace DistributionPlanningAssistant.Converters
             => BrushHelper.ToBrush(value, 1);
     }
 
-    public class ColorConverter2 : OneWayConverter
+    public class LighterColorConverter : OneWayConverter
     {
         public override object Convert(object value, Type targetType, object parameter, CultureInfo culture)
             => BrushHelper.ToBrush(value, 0.6);
     }
 
-    public class ColorConverter3 : OneWayConverter
+    public class LightestColorConverter : OneWayConverter
     {
         public override object Convert(object value, Type targetType, object parameter, CultureInfo culture)
             => BrushHelper.ToBrush(value, 0.3);
@@ -94,11 +94,11 @@ namespace DistributionPlanningAssistant.Converters
     {
     }
 
-    public class StatusToColorConverter2 : ColorConverter2
+    public class StatusToLighterColorConverter : LighterColorConverter
     {
     }
 
-    public class StatusToColorConverter3 : ColorConverter3
+    public class StatusToLightestColorConverter : LightestColorConverter
     {
     }
 
