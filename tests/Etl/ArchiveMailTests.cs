@@ -110,7 +110,7 @@ namespace Tests.Etl
 
                 string csv = Convert.ToBase64String(System.Text.Encoding.UTF8.GetBytes("Zamowienie;Odbiorca;Uwagi;Palety\n1001;0100200;;4\n1002;0100300;;2\n"));
                 File.WriteAllText(Path.Combine(run.Dir, "mail.eml"), "From: sap@test.local\r\nTo: etl@test.local\r\nSubject: Zamowienia\r\nDate: "
-                    + DateTime.Now.ToString("ddd, dd MMM yyyy HH:mm:ss zz00", System.Globalization.CultureInfo.InvariantCulture).Replace(":00", "00")
+                    + DateTime.Now.ToString("ddd, dd MMM yyyy HH:mm:ss zz00", System.Globalization.CultureInfo.InvariantCulture)
                     + "\r\nMIME-Version: 1.0\r\nContent-Type: multipart/mixed; boundary=\"XX\"\r\n\r\n--XX\r\nContent-Type: text/plain\r\n\r\nW zalaczniku.\r\n"
                     + "--XX\r\nContent-Type: text/plain; name=\"Inny_20261210.txt\"\r\nContent-Disposition: attachment; filename=\"Inny_20261210.txt\"\r\n\r\ninny\r\n"
                     + "--XX\r\nContent-Type: text/csv; name=\"Zamowienia_20261210.csv\"\r\nContent-Disposition: attachment; filename=\"Zamowienia_20261210.csv\"\r\n"
