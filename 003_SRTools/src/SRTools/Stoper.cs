@@ -46,6 +46,7 @@ namespace SRTools
         public void printTimes()
         {
             updatePrevious();
+            sw.Restart();
             System.Console.WriteLine();
             System.Console.WriteLine("Wydruk stopera {0}", stoperName);
             foreach (SortedKey k in dane.Keys)
@@ -66,9 +67,9 @@ namespace SRTools
 
     class SortedKey : System.IComparable<SortedKey>
     {
-        static sbyte count = 0;
+        static int count = 0;
 
-        private sbyte kolejnosc { get;}
+        private int kolejnosc { get;}
         public string nazwaKlucza { get ;}
 
         public SortedKey(string nazwaKlucza)
