@@ -73,7 +73,7 @@ namespace ETL.SOURCE
                     bool ifHeader = true;
                     List<Parameter> Params_list = new List<Parameter>();
                     Parameter currentPair = new Parameter();
-                    foreach (var node in XML.Element("Source").Element(SourceClass).Element("Params").Nodes())
+                    foreach (var node in XML.Element("Source").Element(SourceClass).Element("Params").Elements())
                     {
                         if (ifHeader)
                         {
@@ -97,7 +97,7 @@ namespace ETL.SOURCE
 
                 NbrColumns = Int32.Parse(XML.Element("Source").Element(SourceClass).Element("NbrColumns").Value);
 
-                foreach (var node in XML.Element("Source").Element(SourceClass).Element("KeyColumns").Nodes())
+                foreach (var node in XML.Element("Source").Element(SourceClass).Element("KeyColumns").Elements())
                 {
                     columns.Add(((XElement)node).Value);
                 }
@@ -111,7 +111,7 @@ namespace ETL.SOURCE
                 }
                 columns.Clear();
 
-                foreach (var node in XML.Element("Source").Element(SourceClass).Element("UpdateCheckColumns").Nodes())
+                foreach (var node in XML.Element("Source").Element(SourceClass).Element("UpdateCheckColumns").Elements())
                 {
                     columns.Add(((XElement)node).Value);
                 }
@@ -126,7 +126,7 @@ namespace ETL.SOURCE
                 columns.Clear();
 
 
-                foreach (var node in XML.Element("Source").Element(SourceClass).Element("ColumnSQLMap").Nodes())
+                foreach (var node in XML.Element("Source").Element(SourceClass).Element("ColumnSQLMap").Elements())
                 {
                     columns.Add(((XElement)node).Value);
                 }
@@ -212,7 +212,7 @@ namespace ETL.SOURCE
 
                 List<string> columns = new List<string>();
 
-                foreach (var node in XML.Element("Source").Element(SourceClass).Element("HeaderPattern").Nodes())
+                foreach (var node in XML.Element("Source").Element(SourceClass).Element("HeaderPattern").Elements())
                 {
                     columns.Add(((XElement)node).Value);
                 }
@@ -227,7 +227,7 @@ namespace ETL.SOURCE
                 //Check for NotDataLine paramater in config
                 try
                 {
-                    foreach (var node in XML.Element("Source").Element(SourceClass).Element("NotDataLine").Nodes())
+                    foreach (var node in XML.Element("Source").Element(SourceClass).Element("NotDataLine").Elements())
                     {
                         columns.Add(((XElement)node).Value);
                     }
@@ -345,9 +345,14 @@ namespace ETL.SOURCE
                         dSet.Tables.Add(dTable);
                     }
                 }
-                foreach (string file in filesToArchive)
+                // plik, którego nie udało się zarchiwizować, zostaje w źródle - jego danych nie wczytujemy, aby nie zdublować ich przy kolejnym uruchomieniu
+                for (int i = filesToArchive.Count - 1; i >= 0; i--)
                 {
-                    moveToArchive(ArchivePath, file);
+                    if (!moveToArchive(ArchivePath, filesToArchive[i]))
+                    {
+                        dSet.Tables.RemoveAt(i);
+                        tableCount--;
+                    }
                 }
                 if (dSet.Tables.Count == 0)
                     return null;
@@ -577,10 +582,17 @@ namespace ETL.SOURCE
                 if (Path.GetExtension(filePath) == ".xlsb")
                 {
                     Microsoft.Office.Interop.Excel.Application excelApp = new Microsoft.Office.Interop.Excel.Application();
-                    Microsoft.Office.Interop.Excel._Workbook wb = excelApp.Workbooks.Open(filePath);
-                    wb.SaveAs(Path.Combine(Path.GetDirectoryName(filePath), Path.GetFileNameWithoutExtension(filePath)) + ".xlsx", Microsoft.Office.Interop.Excel.XlFileFormat.xlOpenXMLWorkbook);
-                    wb.Close();
-                    excelApp.Quit();
+                    Microsoft.Office.Interop.Excel._Workbook wb = null;
+                    try
+                    {
+                        wb = excelApp.Workbooks.Open(filePath);
+                        wb.SaveAs(Path.Combine(Path.GetDirectoryName(filePath), Path.GetFileNameWithoutExtension(filePath)) + ".xlsx", Microsoft.Office.Interop.Excel.XlFileFormat.xlOpenXMLWorkbook);
+                    }
+                    finally
+                    {
+                        wb?.Close();
+                        excelApp.Quit();
+                    }
 
                     File.Delete(filePath);
                 }
@@ -614,7 +626,7 @@ namespace ETL.SOURCE
             catch { throw; }
         }
 
-        public void moveToArchive(string sPath, string sFile)
+        public bool moveToArchive(string sPath, string sFile)
         {
             try
             {
@@ -638,9 +650,11 @@ namespace ETL.SOURCE
                 }
                 else
                    log.Debug("Plik ktory chcesz przeniesc do archiwum nie istniej -" + sFile);
+                return true;
             }
             catch(Exception e) {
-                log.Debug(e.ToString());
+                log.Error("Plik " + sFile + " nie został przeniesiony do archiwum - " + e.Message);
+                return false;
             }
         }
 

@@ -53,6 +53,24 @@ namespace Tests.Etl
         }
 
         [Fact]
+        public void file_that_cannot_be_archived_is_not_loaded_and_stays_for_the_next_run()
+        {
+            using var run = new EtlRun();
+            run.Write("SourceConfigs/Zamowienia.xml", Delimited("Zamowienia", "Zamowienia", "Zamowienia_*.csv"));
+            run.Write("Source/Zamowienia_20261210.csv", "Zamowienie;Odbiorca;Uwagi;Palety\n1001;0100200;;4\n");
+            run.Write("Archive", "plik zamiast folderu archiwum");
+
+            run.Load();
+            Assert.Empty(run.Rows("select * from Zamowienia"));
+            Assert.True(File.Exists(Path.Combine(run.Dir, "Source", "Zamowienia_20261210.csv")));
+
+            File.Delete(Path.Combine(run.Dir, "Archive"));
+            run.Load();
+            run.Load();
+            Assert.Single(run.Rows("select * from Zamowienia"));
+        }
+
+        [Fact]
         public void fixed_width_lines_are_cut_by_start_and_width()
         {
             using var run = new EtlRun();
@@ -160,11 +178,14 @@ namespace Tests.Etl
             run.Write("SourceConfigs/B.xml", Delimited("B", "Wspolna", "B_*.csv"));
             run.Write("SourceConfigs/C.xml", Delimited("C", "TabelaC", "C_*.csv").Replace("<ArchivePath>Archive/</ArchivePath>", ""));
             run.Write("SourceConfigs/D.xml", Delimited("D", "TabelaD", "D_*.csv"));
+            run.Write("SourceConfigs/E.xml", Delimited("E", "TabelaE", "E_*.csv")
+                .Replace("<DataColumns>", "<DataColumns><!-- Uwagi pomijane -->").Replace("<KeyColumns>", "<KeyColumns><!-- klucz -->"));
 
             var sources = new ImportData().GetImportSourceListToDisplay().Select(s => s.SourceName);
 
-            Assert.Equal(2, sources.Count());
+            Assert.Equal(3, sources.Count());
             Assert.Contains("D", sources);
+            Assert.Contains("E", sources);
             Assert.True(sources.Contains("A") ^ sources.Contains("B"));
         }
 
@@ -206,11 +227,19 @@ namespace Tests.Etl
             importData.SetPSAStatus(0, 1);
             Assert.Empty(importData.getDataFromPSAinManyDataTables(new[] { "OrderID" }, null, 0)[0].Rows.Cast<object>());
             Assert.Single(importData.getDataFromPSAinManyDataTables(new[] { "OrderID" }, null, 1)[0].Rows.Cast<object>());
+            Assert.Single(importData.getDataFromPSA(new[] { "OrderID" }).Rows.Cast<object>());
             importData.SetPSAStatusForSingleTable(1, 2, "TabelaA");
             Assert.Equal("2", run.Rows("select DataState from TabelaA").Single()[0]);
 
             importData.deletePSADB();
             Assert.False(File.Exists(run.PsaFile));
+
+            // bez folderu konfiguracji nie ma źródeł do zaznaczenia
+            Directory.Delete(Path.Combine(run.Dir, "SourceConfigs"), true);
+            var noSources = new ImportData();
+            noSources.MarkSelectedConfigs(noSources.GetImportSourceListToDisplay());
+            noSources.MarkClickedConfigs(noSources.GetImportSourceListToDisplay());
+            noSources.LoadDataToPSA();
         }
     }
 }

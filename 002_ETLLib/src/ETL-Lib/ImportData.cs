@@ -161,7 +161,7 @@ namespace ETL
         private Dictionary<int, IImportSource> ImportSourceList2Dictonary()
         {
             var slownik = new Dictionary<int, IImportSource>();
-            foreach (IImportSource item in ImportSourceList)
+            foreach (IImportSource item in ImportSourceList ?? new List<IImportSource>())
             {
                 slownik.Add(item.GetHashCode(), item);
             }
@@ -173,7 +173,7 @@ namespace ETL
         public DataTable getDataFromPSA(string[] obligatoryColumns, string[] optionalColumns = null, int state = 1)
         {
             var dataExtract = new DataExtract(DBPath, DBName);
-            var statementSQL = dataExtract.BuildUnionSQL(obligatoryColumns, optionalColumns, 0);
+            var statementSQL = dataExtract.BuildUnionSQL(obligatoryColumns, optionalColumns, state);
 
             if (statementSQL != string.Empty)
             {

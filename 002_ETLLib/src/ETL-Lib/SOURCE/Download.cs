@@ -170,9 +170,9 @@ namespace ETL.SOURCE.DOWNLOAD
                 }
                 log.Info("Zakonczenie procesu pobierania zalacznikow.");
             }
-            catch
+            catch (Exception e)
             {
-                throw new Exception("Polaczenie z " + EmailAddress + " nie powiodlo sie.");
+                throw new Exception("Pobieranie zalacznikow z " + EmailAddress + " nie powiodlo sie: " + e.Message, e);
             }
         }
 
@@ -215,9 +215,10 @@ namespace ETL.SOURCE.DOWNLOAD
         {
             byte[] fileData = new byte[attachment.ContentStream.Length];
             attachment.ContentStream.Read(fileData, 0, (int)attachment.ContentStream.Length);
-            BinaryWriter writer = new BinaryWriter(new FileStream(saveTo + fileName, FileMode.OpenOrCreate, FileAccess.Write, FileShare.None));
-            writer.Write(fileData);
-            writer.Close();
+            using (BinaryWriter writer = new BinaryWriter(new FileStream(saveTo + fileName, FileMode.OpenOrCreate, FileAccess.Write, FileShare.None)))
+            {
+                writer.Write(fileData);
+            }
         }
 
         private int NumberOfDaysToCheckEmails()

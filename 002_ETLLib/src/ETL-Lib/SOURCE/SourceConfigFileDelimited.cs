@@ -22,7 +22,7 @@ namespace ETL.SOURCE
                 Separator = XML.Element("Source").Element(sectionName).Element("Separator").Value.ToCharArray()[0];
 
                 List<string> stringDataColumn = new List<string>();
-                foreach (XElement element in XML.Element("Source").Element(sectionName).Element("DataColumns").Nodes())
+                foreach (XElement element in XML.Element("Source").Element(sectionName).Element("DataColumns").Elements())
                 {
                     stringDataColumn.Add(element.Value);
                 }

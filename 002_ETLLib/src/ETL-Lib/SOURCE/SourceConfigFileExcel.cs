@@ -22,7 +22,7 @@ namespace ETL.SOURCE
                 string sectionName = "SourceConfig" + XML.Element("Source").Element("SourceType").Value;
 
                 List<string> stringDataColumn = new List<string>();
-                foreach (XElement element in XML.Element("Source").Element(sectionName).Element("DataColumns").Nodes())
+                foreach (XElement element in XML.Element("Source").Element(sectionName).Element("DataColumns").Elements())
                 {
                     stringDataColumn.Add(element.Value);
                 }

@@ -22,7 +22,7 @@ namespace ETL.SOURCE
                 string sectionName = "SourceConfig" + XML.Element("Source").Element("SourceType").Value;
 
                 List<String> stringColumnStartWidth = new List<string>();
-                foreach (XElement element in XML.Element("Source").Element(sectionName).Element("ColumnStartWidth").Nodes())
+                foreach (XElement element in XML.Element("Source").Element(sectionName).Element("ColumnStartWidth").Elements())
                 {
                     stringColumnStartWidth.Add(element.Value);
                 }

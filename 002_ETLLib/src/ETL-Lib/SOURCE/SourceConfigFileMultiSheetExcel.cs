@@ -157,18 +157,23 @@ namespace ETL.SOURCE
                 {
                     ExcelSheetToFile toExcel = new ExcelSheetToFile();
                     toExcel.openWorkBook(currentFile);
-
-                    foreach (var config in ConfigFiles)
+                    try
                     {
-                        string smallFileName = toExcel.extractExcelSheetToFile(
-                            config.SheetName,
-                            config.getName(),
-                            baseConfig.SourcePath
-                            );
-                        smallFilesNames.Add(smallFileName);
-                        config.SourceFileMask = config.getName() + "*.xlsx";
+                        foreach (var config in ConfigFiles)
+                        {
+                            string smallFileName = toExcel.extractExcelSheetToFile(
+                                config.SheetName,
+                                config.getName(),
+                                baseConfig.SourcePath
+                                );
+                            smallFilesNames.Add(smallFileName);
+                            config.SourceFileMask = config.getName() + "*.xlsx";
+                        }
                     }
-                    toExcel.closeWorkbook();
+                    finally
+                    {
+                        toExcel.closeWorkbook();
+                    }
                 }
             }
 
