@@ -77,6 +77,24 @@ namespace Tests.Dpa
             var tiles = new CreateTileInfo(new GetContext(typeof(MDdb)), null);
             Assert.Equal(2, tiles.getNoRecords("CennikKM"));
             Assert.Equal(DateTime.Today, tiles.getLoadDate("CennikKM").Value.Date);
+            // tabela z wierszami z różnych wczytań: data ostatniego wczytania
+            using (var db = new MDdb())
+            {
+                db.Groupages.Add(new Groupage { ShipToID = "A", PSA_TIMESTAMP = DateTime.Today.AddDays(-1) });
+                db.Groupages.Add(new Groupage { ShipToID = "B", PSA_TIMESTAMP = DateTime.Today });
+                db.SaveChanges();
+            }
+            Assert.Equal(DateTime.Today, tiles.getLoadDate("Groupage"));
+        }
+
+        // async void ProcessData oddaje wyjątek do kontekstu synchronizacji (w programie: dyspozytor WPF)
+        private sealed class CatchingContext : SynchronizationContext
+        {
+            public Exception Error;
+            public override void Post(SendOrPostCallback d, object state)
+            {
+                try { d(state); } catch (Exception e) { Error = e; }
+            }
         }
 
         [Fact]
@@ -161,6 +179,33 @@ namespace Tests.Dpa
             }
             using (var db = new LocalDB())
                 Assert.Equal("0100200", db.GeneralMDs.Single().ShipToID);
+
+            // MDdb bez tabeli: synchronizacja się nie udaje, a dane lokalne zostają
+            using (var connection = new SQLiteConnection("Data Source=" + Path.Combine(AppContext.BaseDirectory, "MDdb.sqlite") + ";Pooling=false"))
+            {
+                connection.Open();
+                new SQLiteCommand("DROP TABLE GeneralMD", connection).ExecuteNonQuery();
+            }
+            var context = new CatchingContext();
+            var previous = SynchronizationContext.Current;
+            SynchronizationContext.SetSynchronizationContext(context);
+            using (var local = new LocalDB())
+                new SyncFromMDOperations(new TileInfo { TableName = nameof(GeneralMD) }, null, local).ProcessData();
+            SynchronizationContext.SetSynchronizationContext(previous);
+            SpinWait.SpinUntil(() => context.Error != null, 10000);
+            Assert.NotNull(context.Error);
+            using (var db = new LocalDB())
+                Assert.Equal("0100200", db.GeneralMDs.Single().ShipToID);
+
+            // waga z przecinkiem dziesiętnym także w kulturze, w której separator walut jest inny niż liczb
+            var culture = CultureInfo.CurrentCulture;
+            CultureInfo.CurrentCulture = new CultureInfo("en-DE");
+            File.WriteAllText(Path.Combine(dpa.SapDir, "Dane_SAP.csv"),
+                "Delivery;Route;ShipTo;Name;City;ShippingPoint;NetWeight;DeliveryDate;AcGIDate\n80001235;PL0D01;0100200;Sklep;Warszawa;694;2.345,5;10.12.2026;09.12.2026\n");
+            LoadLocal("DaneSAP");
+            CultureInfo.CurrentCulture = culture;
+            using (var db = new LocalDB())
+                Assert.Equal(2345.5m, db.DaneSAPs.Single().NetWeight);
         }
     }
 }

@@ -1,4 +1,5 @@
 using System;
+using System.Collections.Generic;
 using System.Linq;
 using DistributionPlanningAssistant.DWH;
 using DistributionPlanningAssistant.Model.Model;
@@ -76,6 +77,10 @@ namespace Tests.Dpa
             Assert.Equal(("CHILI0001", "CHILI0006"), (teldarel.LocalXDockID, teldarel.GlobalXDockID));
             // liść drzewa klientów nie jest równy węzłowi grupy
             Assert.False(new CustomerTree(first.ID, first).Equals(new CustomerTree("PL0D01")));
+            // węzeł grupy o tej samej nazwie, z innymi dziećmi, jest odnajdywany w zbiorze
+            var plod = new CustomerTree("PL0D01");
+            plod.ChildTrees.Add(new CustomerTree(first.ID, first));
+            Assert.Contains(plod, new HashSet<CustomerTree> { new CustomerTree("PL0D01") });
         }
 
         [Fact]
@@ -93,6 +98,25 @@ namespace Tests.Dpa
             Assert.Equal(3, new Delivery(customer, Sap(80000009, "SKLEP0001", 1000), Thursday).PAL);
             Assert.Equal((4, 1600m), (new Delivery(customer, Thursday).PAL, new Delivery(customer, Thursday).Weight));
             Assert.Equal(0, new Delivery(customer, Thursday.AddDays(1)).PAL);
+
+            // dostawa bez numeru (z harmonogramu) jest równa dostawie z numerem tego klienta także w Except
+            var sap = new Delivery(customer, Sap(80000009, "SKLEP0001", 1000), Thursday);
+            Assert.Empty(new[] { sap }.Except(new[] { new Delivery(customer, Thursday) }, new DeliveryEqualityComparer()));
+
+            // dostawa dodana drugi raz nie jest dodana ani obserwowana drugi raz; zmiana odświeża IsOnRoute i IsBuilt
+            var shop = new Customer("SKLEP0004", false, Thursday);
+            var sap4 = new Delivery(shop, Sap(80000010, "SKLEP0004", 1000), Thursday);
+            shop.AddDelivery(sap4);
+            shop.AddDelivery(sap4);
+            Assert.Single(shop.Deliveries);
+            int changes = 0;
+            var names = new List<string>();
+            shop.CustomerChanged += (s, e) => changes++;
+            shop.PropertyChanged += (s, e) => names.Add(e.PropertyName);
+            sap4.CancelDelivery();
+            Assert.Equal(1, changes);
+            Assert.Contains("IsOnRoute", names);
+            Assert.Contains("IsBuilt", names);
         }
     }
 }

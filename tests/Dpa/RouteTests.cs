@@ -124,6 +124,28 @@ namespace Tests.Dpa
         }
 
         [Fact]
+        public void customer_moved_between_routes_refreshes_only_the_route_it_is_on()
+        {
+            var (dpa, vm) = Plan();
+            using var _ = dpa;
+            vm.AddRoute(new List<Customer> { Shop(vm, "SKLEP0003") });
+            vm.AddRoute(new List<Customer> { Shop(vm, "SKLEP0002") });
+            var (first, second) = (vm.Routes[0], vm.Routes[1]);
+            var shop = Shop(vm, "SKLEP0001");
+            first.Drop(shop, false);
+            second.Drop(shop, false);
+            first.Drop(shop, false);
+            var refreshed = new List<RouteVM>();
+            foreach (var route in vm.Routes)
+                route.PropertyChanged += (sender, e) => { if (e.PropertyName == nameof(RouteVM.Stops)) refreshed.Add((RouteVM)sender); };
+
+            shop.Deliveries.Single().CancelDelivery();
+
+            // trasa, na której jest klient: raz od zmiany klienta i raz od listy przystanków; trasa, z której zszedł: wcale
+            Assert.Equal(new[] { first, first }, refreshed);
+        }
+
+        [Fact]
         public void TSP_prices_KM_price_and_local_and_central_Xdock_prices_make_the_route_price()
         {
             var (dpa, vm) = Plan(Sap(80000004, "SKLEP0004", 5500));

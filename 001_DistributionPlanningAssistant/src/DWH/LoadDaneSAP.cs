@@ -29,7 +29,7 @@ namespace DistributionPlanningAssistant.DWH
                         dr[i] = item.ToString().Trim();
                         i++;
                     }
-                    dr["NetWeight"] = dr["NetWeight"].ToString().Trim().Replace(".", "").Replace(",", CultureInfo.CurrentCulture.NumberFormat.CurrencyDecimalSeparator);
+                    dr["NetWeight"] = dr["NetWeight"].ToString().Trim().Replace(".", "").Replace(",", CultureInfo.CurrentCulture.NumberFormat.NumberDecimalSeparator);
                     dr["NetWeight"] = dr["NetWeight"].ToString().Trim().Replace(" ", "");
                     dr["DeliveryDate"] = Parse.parse2Date(dr["DeliveryDate"].ToString());
                     dr["AcGIDate"] = Parse.parse2Date(dr["AcGIDate"].ToString());

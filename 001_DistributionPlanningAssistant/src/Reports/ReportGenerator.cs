@@ -368,14 +368,17 @@ namespace DistributionPlanningAssistant.Reports
             IEnumerable<KeyValuePair<int, string>> NumberFormat = null)
         {
             var ws = CreateExcel(dt, worksheetName, tableName, withHeaders);
-            Formatting(ws, NumberFormat);
-            AdjustColumnsWidth(ws, ColumnsWidth);
-            ws.Workbook.SaveAs(filePath, new SaveOptions
+            using (ws.Workbook)
             {
-                EvaluateFormulasBeforeSaving = false,
-                GenerateCalculationChain = true,
-                ValidatePackage = true,
-            });
+                Formatting(ws, NumberFormat);
+                AdjustColumnsWidth(ws, ColumnsWidth);
+                ws.Workbook.SaveAs(filePath, new SaveOptions
+                {
+                    EvaluateFormulasBeforeSaving = false,
+                    GenerateCalculationChain = true,
+                    ValidatePackage = true,
+                });
+            }
         }
     }
 }

@@ -56,6 +56,12 @@ namespace DistributionPlanningAssistant.UserControls
             this.PalToMove.Text = (currentStop.PAL / 2).ToString();
         }
         
+        protected override void OnClosed(EventArgs e)
+        {
+            this.customer.CustomerChanged -= Customer_CustomerChanged;
+            base.OnClosed(e);
+        }
+
         private void Customer_CustomerChanged(object sender, EventArgs e)
         {
             this.CustomersListBox.Items.Refresh();

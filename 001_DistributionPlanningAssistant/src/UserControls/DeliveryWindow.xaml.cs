@@ -23,6 +23,12 @@ namespace DistributionPlanningAssistant.UserControls
             customer.CustomerChanged += Customer_CustomerChanged;
         }
 
+        protected override void OnClosed(EventArgs e)
+        {
+            this.customer.CustomerChanged -= Customer_CustomerChanged;
+            base.OnClosed(e);
+        }
+
         private void Customer_CustomerChanged(object sender, EventArgs e)
         {
             this.CustomersListBox.Items.Refresh();

@@ -85,6 +85,14 @@ namespace DistributionPlanningAssistant.UserControls
             windows.Closing += UpdateModel;
             windows.ShowDialog();
         }
+        //Planning zastąpiony w oknie (Startup: inna sesja) nie zapisuje już swojej sesji przy zamknięciu
+        protected override void OnVisualParentChanged(DependencyObject oldParent)
+        {
+            base.OnVisualParentChanged(oldParent);
+            if (VisualParent == null)
+                Dispatcher.ShutdownStarted -= AutoSaveSession;
+        }
+
         private void AutoSaveSession(object sender, EventArgs e)
         {
             SaveManager.SaveSession(VM.GetModel(), false);

@@ -203,17 +203,10 @@ namespace DistributionPlanningAssistant.UserControls
             TextBox Capacity = (sender as TextBox);
             if (!Regex.IsMatch(Capacity.Text, @"^(\d{0,2})$")) //from 0 to 99
             {
-                int cursor = Capacity.Text.Length;
-                if (cursor < 1)
-                {
-                    cursor = 0;
-                }
-                else
-                {
-                    cursor--;
-                }
-                Capacity.Text = Capacity.Text.Substring(0, cursor);
-                Capacity.CaretIndex = Capacity.Text.Length;
+                //usuwamy wpisany (wklejony) tekst, a nie ostatni znak
+                TextChange change = e.Changes.First();
+                Capacity.Text = Capacity.Text.Remove(change.Offset, change.AddedLength);
+                Capacity.CaretIndex = change.Offset;
             }
             e.Handled = true;
         }

@@ -284,6 +284,7 @@ namespace DistributionPlanningAssistant.ViewModel
                     Route.AddStop(customer, SelectedStop);
                 }
                 SelectedStop = -1;
+                customer.CustomerChanged -= Customer_CustomerChanged;
                 customer.CustomerChanged += Customer_CustomerChanged;
                 NotifyPropertyChanged(nameof(HasStops));
             }
@@ -294,6 +295,9 @@ namespace DistributionPlanningAssistant.ViewModel
             Stops = new ObservableCollection<Stop>(Route.Stops);
             NotifyPropertyChanged(nameof(Stops));
             NotifyPropertyChanged(nameof(HasStops));
+            //klient zdjęty z trasy: trasa przestaje go obserwować
+            if (!Route.HasCustomer((Customer)sender, out _))
+                ((Customer)sender).CustomerChanged -= Customer_CustomerChanged;
         }
 
         public void BuildRoute()

@@ -109,7 +109,7 @@ namespace ImportWindow
 
         public DateTime? getLoadDate(string tableName)
         {
-            string query = "SELECT PSA_TIMESTAMP FROM " + QuoteTableName(tableName);
+            string query = "SELECT PSA_TIMESTAMP FROM " + QuoteTableName(tableName) + " ORDER BY PSA_TIMESTAMP DESC";
             DateTime? ic;
             try
             {

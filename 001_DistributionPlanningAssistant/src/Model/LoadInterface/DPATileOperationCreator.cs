@@ -37,11 +37,13 @@ namespace DistributionPlanningAssistant.Model.LoadInterface
             string table = _Ti.TableName;
             Type tableType = Type.GetType("DistributionPlanningAssistant.DWH."+table);
             using (MDdb mdDb = new MDdb())
+            using (var transaction = _db.Database.BeginTransaction())
             {
                 _db.Database.ExecuteSqlCommand("Delete from [" + table.Replace("]", "]]") + "];");
                 List<Object> listAll = await mdDb.Set(tableType).ToListAsync();
                 _db.Set(tableType).AddRange(listAll);
                 _db.SaveChanges();
+                transaction.Commit();
                 _Ti.NoRecords = listAll.Count();
                 _Ti.Text = "Dane aktualne";
                 _Ti.IsFromSource = false;

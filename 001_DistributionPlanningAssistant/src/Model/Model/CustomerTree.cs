@@ -267,7 +267,8 @@ namespace DistributionPlanningAssistant.Model.Model
 
         public override int GetHashCode()
         {
-            return this.NbrOfDeliveries.GetHashCode();
+            //równe węzły mają tę samą nazwę (liść: ID klienta)
+            return this.NodeName?.GetHashCode() ?? 0;
         }
 
         public override bool Equals(object obj)

@@ -30,8 +30,8 @@ namespace DistributionPlanningAssistant.Model.Model
 
         public int GetHashCode(Delivery obj)
         {
-
-            return obj.DeliveryID.GetHashCode();
+            //dostawa bez numeru (0) jest równa każdej dostawie klienta, więc hash tylko z tego, co mają wszystkie równe dostawy
+            return obj.Customer.isTeldarel.GetHashCode();
         }
     }
 }

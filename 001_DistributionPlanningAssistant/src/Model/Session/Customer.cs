@@ -575,9 +575,8 @@ namespace DistributionPlanningAssistant.Model.Session
             if (Deliveries.Any(d=> new DeliveryEqualityComparer().Equals(d, newDel)) == false)
             {
                 this.Deliveries.Add(newDel);
+                newDel.DeliveryChanged += Del_DeliveryChanged;
             }
-            
-            newDel.DeliveryChanged += Del_DeliveryChanged;
 
             NotifyCustomerChanged();
         }
@@ -625,8 +624,8 @@ namespace DistributionPlanningAssistant.Model.Session
             NotifyPropertyChanged("ToolTip");
             NotifyPropertyChanged("Weight");
             NotifyPropertyChanged("PAL");
-            NotifyPropertyChanged("isOnRoute");
-            NotifyPropertyChanged("isBuilt");
+            NotifyPropertyChanged("IsOnRoute");
+            NotifyPropertyChanged("IsBuilt");
             NotifyPropertyChanged("PalChanged");
 
             CustomerChanged?.Invoke(this, EventArgs.Empty);
