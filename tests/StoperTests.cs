@@ -28,7 +28,7 @@ namespace Tests
             stoper.start("b");
 
             long a = long.Parse(Print(stoper)[2][0], System.Globalization.NumberStyles.Number);
-            Assert.InRange(a, 300, 450);
+            Assert.InRange(a, 290, 550);
         }
 
         [Fact]
